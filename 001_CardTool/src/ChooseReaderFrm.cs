@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using VeldaNixPCSC;
+using SpringCardPCSC;
 using Microsoft.Win32;
 
 namespace CardTool

@@ -434,8 +434,8 @@ namespace ValvoVex
             // 3219456 is 0x312000, the control code passed to the reader for direct commands.
             uint T1 = 3219456;
             uint errCode = ControlR(nCard, T1, APDUIn, (uint)APDUIn.Length, axByteRecv, MAX_RECV_LEN, out RecvLength);
-            // The whole 260-byte buffer is copied, not just RecvLength bytes.
-            int count = axByteRecv.Length;
+            // Only the RecvLength bytes the reader returned are copied.
+            int count = (int)RecvLength;
             byte[] Newarray = new byte[count];
             for (int i = 0; i < count; i++)
                 Newarray[i] = axByteRecv[i];

@@ -125,6 +125,8 @@ namespace CardTool
             for (int i = 0; i < nb_blocks; i++) writable[i] = "green";
 
             this.WritableBlocks();
+            // The read thread hands its result over with Invoke, which needs the window's handle.
+            this.CreateHandle();
             this.StartReading();
         }
         /// <summary>
@@ -204,7 +206,7 @@ namespace CardTool
                     int block1_red, block2_red;
                     block1_red = Convert.ToInt32(tableau_block_red[0]);
                     block2_red = Convert.ToInt32(tableau_block_red[1]);
-                    for (int i = block1_red; i < block2_red; i++)
+                    for (int i = block1_red; i < block2_red + 1; i++)
                         writable[i] = "red";
                 }
                 else if (list_block_red.Contains(","))
@@ -295,8 +297,8 @@ namespace CardTool
             // reading all full packets
             for (i = 0; i < ((sz_blocks * nb_blocks) / le_max); i++)
             {
-                // P1 and P2 carry a 16-bit value split into high and low bytes.
-                CAPDU ReadCommand = new CAPDU(0xFF, 0xB0, (byte)((nb_read & 0xFF00) >> 8), (byte)(nb_read & 0xFF), (byte)le_max);
+                // P1 and P2 carry the first block number split into high and low bytes.
+                CAPDU ReadCommand = new CAPDU(0xFF, 0xB0, (byte)(((index / sz_blocks) & 0xFF00) >> 8), (byte)((index / sz_blocks) & 0xFF), (byte)le_max);
                 RAPDU Response = ConnectAndTransmit(ReadCommand);
                 if (Response.Bytes.Length > 2 && Response.SW1 == 0x90 && Response.SW2 == 0x00)
                 {

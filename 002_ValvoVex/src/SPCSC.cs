@@ -324,7 +324,7 @@ namespace ValvoVex
                     out_error = StateToStr(Readers[0].dwEventState);
                     AtrArray = new byte[Readers[0].cbAtr];
                     AtrSz = Readers[0].cbAtr;
-                    AtrArray = Readers[0].rgbAtr;
+                    Array.Copy(Readers[0].rgbAtr, AtrArray, AtrSz);
                 }
 
             }
@@ -360,7 +360,7 @@ namespace ValvoVex
                     out_error = StateToStr(status_Readers[0].dwEventState);
                     AtrArray = new byte[status_Readers[0].cbAtr];
                     AtrSz = status_Readers[0].cbAtr;
-                    AtrArray = status_Readers[0].rgbAtr;
+                    Array.Copy(status_Readers[0].rgbAtr, AtrArray, AtrSz);
                 }
 
             }
@@ -389,7 +389,7 @@ namespace ValvoVex
                     out_error = StateToStr(status_Readers[0].dwEventState);
                     AtrArray = new byte[status_Readers[0].cbAtr];
                     AtrSz = status_Readers[0].cbAtr;
-                    AtrArray = status_Readers[0].rgbAtr;
+                    Array.Copy(status_Readers[0].rgbAtr, AtrArray, AtrSz);
                 }
 
             }
@@ -706,9 +706,9 @@ namespace ValvoVex
             byte blockNr = (byte)(sector * 4 + 3);
             if (sector > 31)
             {
-                // For sectors 32 and above this yields the first block of the 16-block sector, not
-                // its last one, as computed here.
-                blockNr = (byte)(0x80 + ((sector - 32) * 16));
+                // For sectors 32 and above the access block is the last of the 16-block sector.
+                // Example: sector 33 gives block 0x9F.
+                blockNr = (byte)(0x80 + ((sector - 32) * 16) + 15);
             }
             // AC0..AC3 each hold a 3-bit access condition for one block; only bits 0..2 are used.
             BitArray Bitsb0 = new BitArray(new byte[1] { AC0 });
@@ -1255,7 +1255,7 @@ namespace ValvoVex
                     // does not include the number.
                     if ((SW2 >= 0xC0) && (SW2 <= 0xCF))
                         return "Warning : counter value is x";
-                    else if (SW2 == 81)
+                    else if (SW2 == 0x81)
                         return "Warning : file filled up with last write";
                     else
                         return "Warning : state unchanged";

@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CardTool.Tests
+{
+    public class MainWindowTests : IDisposable
+    {
+        private readonly string dir = Cards.Readers();
+
+        public void Dispose()
+        {
+            Ui.CloseAll();
+        }
+
+        private static string Status(Form main)
+        {
+            return Windows.Text(main, "CardStatusTb");
+        }
+
+        [Fact]
+        public void ShowsTheCardAndItsSubtypeThenClearsThemWhenTheReaderEmpties()
+        {
+            string card = Cards.Put(dir, "Main ICODE", Cards.Card(Cards.Atr(0x0B, 0x0014), "E004010012345678", 4, Cards.Counting(112)));
+            var main = Windows.Start("Main ICODE");
+            Button read = Ui.Field<Button>(main, "buttonRead");
+
+            Ui.Until(() => read.Enabled, "Read Card enabled");
+            Assert.StartsWith("SCARD_STATE_PRESENT", Status(main));
+            Assert.Equal(Cards.Atr(0x0B, 0x0014), Windows.Text(main, "CardAtrTb"));
+            Assert.Equal("E004010012345678", Windows.Text(main, "CardUidTb"));
+            Assert.Equal("ICODE SLI", Windows.Text(main, "CardTypeTb"));
+            Assert.Equal("NXP ICODE SLI", Windows.Text(main, "SubTypeTb"));
+            Assert.True(Ui.Do(() => Ui.Field<TextBox>(main, "SubTypeTb").Visible));
+
+            File.WriteAllText(card, "");
+            Ui.Until(() => Status(main).StartsWith("SCARD_STATE_EMPTY"), "the empty state");
+            Assert.Equal("", Windows.Text(main, "CardAtrTb") + Windows.Text(main, "CardUidTb") + Windows.Text(main, "CardTypeTb"));
+            Assert.False(Ui.Do(() => read.Enabled || Ui.Field<TextBox>(main, "SubTypeTb").Visible));
+        }
+
+        [Fact]
+        public void ReadCardStaysOffForATypeTheIniFileDoesNotList()
+        {
+            Cards.Put(dir, "Main SR176", Cards.Card(Cards.Atr(0x07, 0x0006), "D002010012345678", 2, Cards.Counting(30)));
+            var main = Windows.Start("Main SR176");
+
+            Ui.Until(() => Windows.Text(main, "CardUidTb") == "D002010012345678", "the UID");
+            Assert.Equal("SR176", Windows.Text(main, "CardTypeTb"));
+            Assert.False(Ui.Do(() => Ui.Field<Button>(main, "buttonRead").Enabled));
+        }
+
+        [Fact]
+        public void ChangeReaderReloadsTheListAndSwitchesToTheNewReader()
+        {
+            Cards.Put(dir, "Main A", "");
+            var main = Windows.Start("Main A");
+            Ui.Until(() => Status(main).StartsWith("SCARD_STATE_EMPTY"), "the empty state");
+
+            Ui.Post(() => Ui.Field<Button>(main, "buttonChangeReader").PerformClick());
+            var dialog = Ui.Open<ChooseReaderFrm>();
+            Cards.Put(dir, "Main B", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, Cards.Classic(64)));
+            Ui.Do(() => Ui.Field<Button>(dialog, "buttonReload").PerformClick());
+            Assert.Equal(new[] { "Main A", "Main B" }, Ui.Do(() => Ui.Field<ComboBox>(dialog, "ReadercomboBox").Items.Cast<string>().ToArray()));
+
+            Windows.Choose(dialog, "Main B");
+            Ui.Until(() => Windows.Text(main, "CardTypeTb") == "MIFARE Standard 1K", "the new reader's card");
+            Assert.Equal("Main B", Windows.Text(main, "ReaderNameTb"));
+            Assert.True(Ui.Do(() => main.Visible));
+        }
+
+        [Fact]
+        public void TheDefaultReaderBoxLetsTheNextStartSkipTheDialog()
+        {
+            Cards.Put(dir, "Main Default", "");
+            SpringCardPCSC.SCARD.DefaultReader = null;
+            Ui.Post(() => new ReaderStatusFrm().Show());
+            Windows.Choose(Ui.Open<ChooseReaderFrm>(), "Main Default", true);
+            Ui.CloseAll();
+            try
+            {
+                Ui.Post(() => new ReaderStatusFrm().Show());
+                var main = Ui.Open<ReaderStatusFrm>();
+                Ui.Until(() => Windows.Text(main, "ReaderNameTb") == "Main Default", "the saved reader");
+                Assert.Empty(Ui.Do(() => Application.OpenForms.OfType<ChooseReaderFrm>().Where(f => f.Visible).ToList()));
+            }
+            finally
+            {
+                // Unchecking the box on the next choice takes the default away again.
+                var main = Ui.Open<ReaderStatusFrm>();
+                Ui.Post(() => Ui.Field<Button>(main, "buttonChangeReader").PerformClick());
+                Windows.Choose(Ui.Open<ChooseReaderFrm>(), "Main Default", false);
+            }
+            Ui.CloseAll();
+            Windows.Start("Main Default");
+        }
+
+        [Fact]
+        public void ClosingTheFirstDialogWithoutOkClosesTheMainWindow()
+        {
+            Cards.Put(dir, "Main Closed", "");
+            SpringCardPCSC.SCARD.DefaultReader = null;
+            Ui.Post(() => new ReaderStatusFrm().Show());
+            var main = Ui.Open<ReaderStatusFrm>();
+            var dialog = Ui.Open<ChooseReaderFrm>();
+
+            Ui.Do(() => dialog.Close());
+            Ui.Until(() => main.IsDisposed, "the main window closed");
+        }
+    }
+}

@@ -87,7 +87,7 @@ namespace CardTool.Tests
             return Do(() =>
             {
                 string text = (string)Field(box, "msgbox_text");
-                ((Button[])Field(box, "buttons")).First(b => b != null && b.DialogResult == answer).PerformClick();
+                ((Button[])Field(box, "buttons")).First(b => b != null && b.Text == answer.ToString()).PerformClick();
                 return text;
             });
         }

@@ -1,0 +1,225 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CardTool.Tests
+{
+    public class CardWindowTests : IDisposable
+    {
+        private readonly string dir = Cards.Readers();
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("PCSC_DELAY_MS", null);
+            Ui.CloseAll();
+        }
+
+        private static string[] HexLines(Form f)
+        {
+            return Ui.Do(() => Ui.Field<RichTextBox>(f, "richTextBoxHex").Lines);
+        }
+
+        private static string Spaced(byte[] data, int block, int size)
+        {
+            return string.Join(" ", data.Skip(block * size).Take(size).Select(b => b.ToString("X2")));
+        }
+
+        private static RWCardFrm Open(string reader, string content)
+        {
+            Cards.Put(Environment.GetEnvironmentVariable("PCSC_READERS_DIR"), reader, content);
+            return Windows.OpenCard<RWCardFrm>(Windows.Start(reader));
+        }
+
+        private static void WaitForLine(Form f, int line, string text)
+        {
+            Ui.Until(() => HexLines(f).Length > line && HexLines(f)[line] == text, "line " + line + " reading " + text);
+        }
+
+        /// <summary>Types over the start of a line of a box, as the user does.</summary>
+        private static void Type(Form f, string box, int line, string text)
+        {
+            Ui.Post(() =>
+            {
+                RichTextBox tb = Ui.Field<RichTextBox>(f, box);
+                tb.Select(tb.GetFirstCharIndexFromLine(line), text.Length);
+                tb.SelectedText = text;
+            });
+        }
+
+        [Fact]
+        public void MemoryCardReadInOneCommand()
+        {
+            byte[] data = Cards.Counting(112);
+            var window = Open("Card ICODE", Cards.Card(Cards.Atr(0x0B, 0x0014), "E004010012345678", 4, data));
+
+            WaitForLine(window, 27, Spaced(data, 27, 4));
+            Assert.Equal(Enumerable.Range(0, 28).Select(b => Spaced(data, b, 4)), HexLines(window));
+            Assert.Equal("..", Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxASCII").Lines[0].Substring(0, 2)));
+            Assert.EndsWith(" : ICODE SLI", Ui.Do(() => window.Text));
+            Assert.Equal("27", Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxBlock").Lines.Last()));
+        }
+
+        [Fact]
+        public void MemoryCardReadInSeveralCommandsShowsEachChunkAtItsBlocks()
+        {
+            byte[] data = Cards.Counting(512);
+            var window = Open("Card SRIX", Cards.Card(Cards.Atr(0x07, 0x0007), "D002330012345678", 4, data));
+
+            WaitForLine(window, 127, Spaced(data, 127, 4));
+            Assert.Equal(Enumerable.Range(0, 128).Select(b => Spaced(data, b, 4)), HexLines(window));
+        }
+
+        [Fact]
+        public void ClassicCardReadBySectorNamesTheKeyOfEachSector()
+        {
+            byte[] data = Cards.Classic(64);
+            // Sector 2 opens with key B only.
+            Array.Copy(Cards.Bytes("112233445566"), 0, data, 11 * 16, 6);
+            var window = Open("Card Classic", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, data));
+
+            WaitForLine(window, 62, Spaced(data, 62, 16));
+            string[] lines = HexLines(window);
+            for (int b = 0; b < 64; b++)
+                Assert.Equal(b % 4 == 3 ? Spaced(new byte[16], 0, 16) : Spaced(data, b, 16), lines[b]);
+            string info = Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text);
+            Assert.Contains("Key to read sector 0 :\nkey in EEPROM - A - 00", info);
+            Assert.Contains("Key to read sector 2 :\nkey in EEPROM - B - 00", info);
+            Assert.Contains("Key to read sector 15 :", info);
+        }
+
+        [Fact]
+        public void EditedLinesAreWrittenToTheCardUnderTheBlockRules()
+        {
+            byte[] data = Cards.Counting(512);
+            string card = Cards.Put(dir, "Card Write", Cards.Card(Cards.Atr(0x07, 0x0007), "D002330012345678", 4, data));
+            var window = Windows.OpenCard<RWCardFrm>(Windows.Start("Card Write"));
+            WaitForLine(window, 127, Spaced(data, 127, 4));
+
+            // A green line, from the hex box with Card > Write.
+            Type(window, "richTextBoxHex", 30, "AB");
+            Windows.Click(window, "writeToolStripMenuItem");
+            Ui.Until(() => Cards.Data(card)[120] == 0xAB, "block 30 written");
+
+            // The last block of a red range a-b is red too: the edit rolls back.
+            Type(window, "richTextBoxHex", 6, "CD");
+            Assert.Equal("Data from this line cannot be changed.", Ui.Answer());
+            Assert.Equal(Spaced(data, 6, 4), HexLines(window)[6]);
+
+            // An orange line asks first: Cancel leaves the card, OK writes.
+            Type(window, "richTextBoxHex", 7, "EF");
+            Windows.Click(window, "writeToolStripMenuItem");
+            Assert.StartsWith("It is not recommended", Ui.Answer(DialogResult.Cancel));
+            Assert.Equal(data[28], Cards.Data(card)[28]);
+            Type(window, "richTextBoxHex", 7, "EF");
+            Windows.Click(window, "writeToolStripMenuItem");
+            Ui.Answer(DialogResult.OK);
+            Ui.Until(() => Cards.Data(card)[28] == 0xEF, "block 7 written");
+
+            // From the ASCII box, leaving the line and answering Yes.
+            Type(window, "richTextBoxASCII", 40, "Z");
+            Ui.Post(() =>
+            {
+                RichTextBox ascii = Ui.Field<RichTextBox>(window, "richTextBoxASCII");
+                ascii.SelectionStart = ascii.GetFirstCharIndexFromLine(41) + 2;
+                Ui.Raise(ascii, "OnKeyUp", new KeyEventArgs(Keys.Down));
+            });
+            Assert.Equal("You haven't recorded line 40\nWould you like to write it to card ?", Ui.Answer(DialogResult.Yes));
+            Ui.Until(() => Cards.Data(card)[160] == (byte)'Z', "block 40 written");
+            Assert.Equal(data[161], Cards.Data(card)[161]);
+        }
+
+        [Fact]
+        public void KeysSetInTheDialogOpenTheSectorsOfACardWithAnotherKey()
+        {
+            byte[] data = Cards.Classic(64, "A0A1A2A3A4A5", "B0B1B2B3B4B5");
+            var window = Open("Card Keys", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, data));
+            Ui.Until(() => Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text).Contains("security status not statisfied"), "the refused reads");
+            Assert.Equal(Spaced(new byte[16], 0, 16), HexLines(window)[1]);
+
+            Windows.Click(window, "setKeysToolStripMenuItem");
+            var keys = Ui.Open<KeysFrm>();
+            Ui.Post(() =>
+            {
+                Ui.Field<TextBox>(keys, "key01Tb").Text = "A0 A1 A2 A3 A4 A5";
+                Ui.Field<TextBox>(keys, "key02Tb").Text = "A0A1";
+                Ui.Field<Button>(keys, "OKBut").PerformClick();
+            });
+            // One key is loaded: the short one leaves its slot empty.
+            Assert.Equal("9000", Ui.Answer());
+            Ui.Until(() => keys.IsDisposed, "the keys dialog closed");
+            Assert.Contains("Loading key [01] A0 A1 A2 A3 A4 A5\n", Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text));
+            Assert.DoesNotContain("Loading key [02]", Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text));
+
+            Windows.Click(window, "readToolStripMenuItem");
+            WaitForLine(window, 62, Spaced(data, 62, 16));
+            Assert.Contains("Key to read sector 15 :\nkey in RAM - A - 01", Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text));
+        }
+
+        [Fact]
+        public void PauseStopsTheReadMidwayAndReadGoesOn()
+        {
+            byte[] data = Cards.Classic(64);
+            Environment.SetEnvironmentVariable("PCSC_DELAY_MS", "150");
+            var window = Open("Card Pause", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, data));
+            Thread reading = Ui.Field<Thread>(window, "ReadThread");
+            try
+            {
+                Thread.Sleep(700);
+                Windows.Click(window, "pauseToolStripMenuItem");
+                WaitForLine(window, 1, Spaced(data, 1, 16));
+                Assert.Equal(Spaced(new byte[16], 0, 16), HexLines(window)[60]);
+
+                Environment.SetEnvironmentVariable("PCSC_DELAY_MS", null);
+                Windows.Click(window, "readToolStripMenuItem");
+                WaitForLine(window, 62, Spaced(data, 62, 16));
+                Assert.Equal(Enumerable.Range(0, 64).Select(b => b % 4 == 3 ? Spaced(new byte[16], 0, 16) : Spaced(data, b, 16)), HexLines(window));
+            }
+            finally
+            {
+#pragma warning disable 618
+                // The paused thread is never resumed by the program; it is here, so the run can end.
+                if ((reading.ThreadState & ThreadState.Suspended) != 0)
+                    reading.Resume();
+#pragma warning restore 618
+            }
+        }
+
+        [Fact]
+        public void EmptyingTheReaderStopsEditingAndClosingRestartsTheMainWindow()
+        {
+            byte[] data = Cards.Counting(112);
+            string card = Cards.Put(dir, "Card Removed", Cards.Card(Cards.Atr(0x0B, 0x0014), "E004010012345678", 4, data));
+            var main = Windows.Start("Card Removed");
+            var window = Windows.OpenCard<RWCardFrm>(main);
+            WaitForLine(window, 27, Spaced(data, 27, 4));
+
+            File.WriteAllText(card, "");
+            Assert.Equal("Card has been removed.\nRead/Write operations disabled.", Ui.Answer());
+            Ui.Until(() => Ui.Field<RichTextBox>(window, "richTextBoxHex").ReadOnly && Ui.Field<RichTextBox>(window, "richTextBoxASCII").ReadOnly, "read-only boxes");
+            Assert.False(Ui.Do(() => Ui.Field<System.Windows.Forms.Timer>(main, "timerStatus").Enabled));
+
+            Windows.Click(window, "quitToolStripMenuItem");
+            Ui.Until(() => window.IsDisposed, "the card window closed");
+            Ui.Until(() => Windows.Text(main, "CardStatusTb").StartsWith("SCARD_STATE_EMPTY"), "the main window polling again");
+        }
+
+        [Fact]
+        public void TheAboutBoxOpensFromEachWindow()
+        {
+            byte[] data = Cards.Counting(112);
+            var main = Windows.Start(Path.GetFileName(Cards.Put(dir, "Card About", Cards.Card(Cards.Atr(0x0B, 0x0014), "E004010012345678", 4, data))));
+            var window = Windows.OpenCard<RWCardFrm>(main);
+            foreach (var item in new[] { Tuple.Create<Form, string>(main, "toolStripMenuItem4"), Tuple.Create<Form, string>(window, "aboutToolStripMenuItem") })
+            {
+                Windows.Click(item.Item1, item.Item2);
+                var about = Ui.Open<AboutBoxFrm>();
+                Assert.StartsWith("Version ", Windows.Text(about, "labelVersion"));
+                Ui.Do(() => Ui.Field<Button>(about, "buttonOK").PerformClick());
+                Ui.Until(() => !about.Visible, "the about box closed");
+            }
+        }
+    }
+}

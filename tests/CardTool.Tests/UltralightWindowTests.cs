@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CardTool.Tests
+{
+    public class UltralightWindowTests : IDisposable
+    {
+        private readonly string dir = Cards.Readers();
+
+        public void Dispose()
+        {
+            Ui.CloseAll();
+        }
+
+        private static string[] HexLines(Form f)
+        {
+            return Ui.Do(() => Ui.Field<RichTextBox>(f, "richTextBoxHex").Lines);
+        }
+
+        private static string Page(byte[] data, int page)
+        {
+            return string.Join(" ", data.Skip(page * 4).Take(4).Select(b => b.ToString("X2")));
+        }
+
+        private static void Type(Form f, int line, string text)
+        {
+            Ui.Post(() =>
+            {
+                RichTextBox tb = Ui.Field<RichTextBox>(f, "richTextBoxHex");
+                tb.Select(tb.GetFirstCharIndexFromLine(line), text.Length);
+                tb.SelectedText = text;
+            });
+        }
+
+        [Fact]
+        public void PagesAreReadAndWrittenUnderTheUltralightRules()
+        {
+            byte[] data = Cards.Counting(176);
+            string card = Cards.Put(dir, "Ultralight", Cards.Card(Cards.Atr(3, 3), "04A1B2C3D4E5F6", 4, data));
+            var main = Windows.Start("Ultralight");
+            var window = Windows.OpenCard<RWMifUlFrm>(main);
+
+            Assert.Equal(Enumerable.Range(0, 44).Select(p => Page(data, p)), HexLines(window));
+
+            Type(window, 5, "AB");
+            Windows.Click(window, "writeToolStripMenuItem");
+            Ui.Until(() => Cards.Data(card)[20] == 0xAB, "page 5 written");
+            Assert.Equal(data[21], Cards.Data(card)[21]);
+
+            Type(window, 1, "CD");
+            Assert.Equal("Data from this line cannot be changed.", Ui.Answer());
+            Assert.Equal(Page(data, 1), HexLines(window)[1]);
+
+            foreach (int page in new[] { 3, 40 })
+            {
+                Type(window, page, "EF");
+                Windows.Click(window, "writeToolStripMenuItem");
+                Assert.StartsWith("It is not recommended", Ui.Answer(DialogResult.Cancel));
+            }
+            Assert.Equal(data, Cards.Data(card).Select((b, i) => i == 20 ? data[20] : b).ToArray());
+
+            Windows.Click(window, "aboutToolStripMenuItem");
+            var about = Ui.Open<AboutBoxFrm>();
+            Ui.Do(() => about.Close());
+            Windows.Click(window, "quitToolStripMenuItem");
+            Ui.Until(() => window.IsDisposed, "the Ultralight window closed");
+            Assert.True(Ui.Do(() => Ui.Field<System.Windows.Forms.Timer>(main, "timerStatus").Enabled));
+        }
+
+        [Fact]
+        public void RemovingTheCardStopsEditing()
+        {
+            string card = Cards.Put(dir, "Ultralight Removed", Cards.Card(Cards.Atr(3, 3), "04A1B2C3D4E5F6", 4, Cards.Counting(176)));
+            var window = Windows.OpenCard<RWMifUlFrm>(Windows.Start("Ultralight Removed"));
+
+            File.WriteAllText(card, "");
+            Assert.Equal("Card has been removed.\nRead/Write operations disabled.", Ui.Answer());
+            Ui.Until(() => Ui.Field<ToolStripStatusLabel>(window, "toolStripLabel").Text == "CARD HAS BEEN REMOVED. READ/WRITE OPERATIONS DISABLED.", "the removal shown");
+            Assert.True(Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxHex").ReadOnly));
+        }
+    }
+}

@@ -106,7 +106,7 @@ namespace CardTool.Tests
             // The last block of a red range a-b is red too: the edit rolls back.
             Type(window, "richTextBoxHex", 6, "CD");
             Assert.Equal("Data from this line cannot be changed.", Ui.Answer());
-            Assert.Equal(Spaced(data, 6, 4), HexLines(window)[6]);
+            WaitForLine(window, 6, Spaced(data, 6, 4));
 
             // An orange line asks first: Cancel leaves the card, OK writes.
             Type(window, "richTextBoxHex", 7, "EF");

@@ -84,12 +84,16 @@ namespace CardTool.Tests
         {
             Form box = null;
             Until(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible)) != null, "a message box");
-            return Do(() =>
+            string text = Do(() =>
             {
-                string text = (string)Field(box, "msgbox_text");
                 ((Button[])Field(box, "buttons")).First(b => b != null && b.Text == answer.ToString()).PerformClick();
-                return text;
+                return (string)Field(box, "msgbox_text");
             });
+            // The code after the box goes on once its loop has ended.
+            Until(() => box.IsDisposed || !box.Visible, "the message box closed");
+            Thread.Sleep(100);
+            Do(() => { });
+            return text;
         }
 
         public static object Field(object o, string name)

@@ -52,7 +52,7 @@ namespace CardTool.Tests
 
             Type(window, 1, "CD");
             Assert.Equal("Data from this line cannot be changed.", Ui.Answer());
-            Assert.Equal(Page(data, 1), HexLines(window)[1]);
+            Ui.Until(() => HexLines(window)[1] == Page(data, 1), "page 1 rolled back");
 
             foreach (int page in new[] { 3, 40 })
             {

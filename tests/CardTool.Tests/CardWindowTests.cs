@@ -17,16 +17,6 @@ namespace CardTool.Tests
             Ui.CloseAll();
         }
 
-        private static string[] HexLines(Form f)
-        {
-            return Ui.Do(() => Ui.Field<RichTextBox>(f, "richTextBoxHex").Lines);
-        }
-
-        private static string Spaced(byte[] data, int block, int size)
-        {
-            return string.Join(" ", data.Skip(block * size).Take(size).Select(b => b.ToString("X2")));
-        }
-
         private static RWCardFrm Open(string reader, string content)
         {
             Cards.Put(Environment.GetEnvironmentVariable("PCSC_READERS_DIR"), reader, content);
@@ -35,18 +25,7 @@ namespace CardTool.Tests
 
         private static void WaitForLine(Form f, int line, string text)
         {
-            Ui.Until(() => HexLines(f).Length > line && HexLines(f)[line] == text, "line " + line + " reading " + text);
-        }
-
-        /// <summary>Types over the start of a line of a box, as the user does.</summary>
-        private static void Type(Form f, string box, int line, string text)
-        {
-            Ui.Post(() =>
-            {
-                RichTextBox tb = Ui.Field<RichTextBox>(f, box);
-                tb.Select(tb.GetFirstCharIndexFromLine(line), text.Length);
-                tb.SelectedText = text;
-            });
+            Ui.Until(() => Windows.HexLines(f).Length > line && Windows.HexLines(f)[line] == text, "line " + line + " reading " + text);
         }
 
         [Fact]
@@ -55,8 +34,8 @@ namespace CardTool.Tests
             byte[] data = Cards.Counting(112);
             var window = Open("Card ICODE", Cards.Card(Cards.Atr(0x0B, 0x0014), "E004010012345678", 4, data));
 
-            WaitForLine(window, 27, Spaced(data, 27, 4));
-            Assert.Equal(Enumerable.Range(0, 28).Select(b => Spaced(data, b, 4)), HexLines(window));
+            WaitForLine(window, 27, Windows.Spaced(data, 27, 4));
+            Assert.Equal(Enumerable.Range(0, 28).Select(b => Windows.Spaced(data, b, 4)), Windows.HexLines(window));
             Assert.Equal("..", Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxASCII").Lines[0].Substring(0, 2)));
             Assert.EndsWith(" : ICODE SLI", Ui.Do(() => window.Text));
             Assert.Equal("27", Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxBlock").Lines.Last()));
@@ -68,8 +47,8 @@ namespace CardTool.Tests
             byte[] data = Cards.Counting(512);
             var window = Open("Card SRIX", Cards.Card(Cards.Atr(0x07, 0x0007), "D002330012345678", 4, data));
 
-            WaitForLine(window, 127, Spaced(data, 127, 4));
-            Assert.Equal(Enumerable.Range(0, 128).Select(b => Spaced(data, b, 4)), HexLines(window));
+            WaitForLine(window, 127, Windows.Spaced(data, 127, 4));
+            Assert.Equal(Enumerable.Range(0, 128).Select(b => Windows.Spaced(data, b, 4)), Windows.HexLines(window));
         }
 
         [Fact]
@@ -80,10 +59,10 @@ namespace CardTool.Tests
             Array.Copy(Cards.Bytes("112233445566"), 0, data, 11 * 16, 6);
             var window = Open("Card Classic", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, data));
 
-            WaitForLine(window, 62, Spaced(data, 62, 16));
-            string[] lines = HexLines(window);
+            WaitForLine(window, 62, Windows.Spaced(data, 62, 16));
+            string[] lines = Windows.HexLines(window);
             for (int b = 0; b < 64; b++)
-                Assert.Equal(b % 4 == 3 ? Spaced(new byte[16], 0, 16) : Spaced(data, b, 16), lines[b]);
+                Assert.Equal(b % 4 == 3 ? Windows.Spaced(new byte[16], 0, 16) : Windows.Spaced(data, b, 16), lines[b]);
             string info = Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text);
             Assert.Contains("Key to read sector 0 :\nkey in EEPROM - A - 00", info);
             Assert.Contains("Key to read sector 2 :\nkey in EEPROM - B - 00", info);
@@ -96,30 +75,30 @@ namespace CardTool.Tests
             byte[] data = Cards.Counting(512);
             string card = Cards.Put(dir, "Card Write", Cards.Card(Cards.Atr(0x07, 0x0007), "D002330012345678", 4, data));
             var window = Windows.OpenCard<RWCardFrm>(Windows.Start("Card Write"));
-            WaitForLine(window, 127, Spaced(data, 127, 4));
+            WaitForLine(window, 127, Windows.Spaced(data, 127, 4));
 
             // A green line, from the hex box with Card > Write.
-            Type(window, "richTextBoxHex", 30, "AB");
+            Windows.Type(window, "richTextBoxHex", 30, "AB");
             Windows.Click(window, "writeToolStripMenuItem");
             Ui.Until(() => Cards.Data(card)[120] == 0xAB, "block 30 written");
 
             // The last block of a red range a-b is red too: the edit rolls back.
-            Type(window, "richTextBoxHex", 6, "CD");
+            Windows.Type(window, "richTextBoxHex", 6, "CD");
             Assert.Equal("Data from this line cannot be changed.", Ui.Answer());
-            WaitForLine(window, 6, Spaced(data, 6, 4));
+            WaitForLine(window, 6, Windows.Spaced(data, 6, 4));
 
             // An orange line asks first: Cancel leaves the card, OK writes.
-            Type(window, "richTextBoxHex", 7, "EF");
+            Windows.Type(window, "richTextBoxHex", 7, "EF");
             Windows.Click(window, "writeToolStripMenuItem");
             Assert.StartsWith("It is not recommended", Ui.Answer(DialogResult.Cancel));
             Assert.Equal(data[28], Cards.Data(card)[28]);
-            Type(window, "richTextBoxHex", 7, "EF");
+            Windows.Type(window, "richTextBoxHex", 7, "EF");
             Windows.Click(window, "writeToolStripMenuItem");
             Ui.Answer(DialogResult.OK);
             Ui.Until(() => Cards.Data(card)[28] == 0xEF, "block 7 written");
 
             // From the ASCII box, leaving the line and answering Yes.
-            Type(window, "richTextBoxASCII", 40, "Z");
+            Windows.Type(window, "richTextBoxASCII", 40, "Z");
             Ui.Post(() =>
             {
                 RichTextBox ascii = Ui.Field<RichTextBox>(window, "richTextBoxASCII");
@@ -137,7 +116,7 @@ namespace CardTool.Tests
             byte[] data = Cards.Classic(64, "A0A1A2A3A4A5", "B0B1B2B3B4B5");
             var window = Open("Card Keys", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, data));
             Ui.Until(() => Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text).Contains("security status not statisfied"), "the refused reads");
-            Assert.Equal(Spaced(new byte[16], 0, 16), HexLines(window)[1]);
+            Assert.Equal(Windows.Spaced(new byte[16], 0, 16), Windows.HexLines(window)[1]);
 
             Windows.Click(window, "setKeysToolStripMenuItem");
             var keys = Ui.Open<KeysFrm>();
@@ -154,7 +133,7 @@ namespace CardTool.Tests
             Assert.DoesNotContain("Loading key [02]", Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text));
 
             Windows.Click(window, "readToolStripMenuItem");
-            WaitForLine(window, 62, Spaced(data, 62, 16));
+            WaitForLine(window, 62, Windows.Spaced(data, 62, 16));
             Assert.Contains("Key to read sector 15 :\nkey in RAM - A - 01", Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text));
         }
 
@@ -169,13 +148,13 @@ namespace CardTool.Tests
             {
                 Thread.Sleep(700);
                 Windows.Click(window, "pauseToolStripMenuItem");
-                WaitForLine(window, 1, Spaced(data, 1, 16));
-                Assert.Equal(Spaced(new byte[16], 0, 16), HexLines(window)[60]);
+                WaitForLine(window, 1, Windows.Spaced(data, 1, 16));
+                Assert.Equal(Windows.Spaced(new byte[16], 0, 16), Windows.HexLines(window)[60]);
 
                 Environment.SetEnvironmentVariable("PCSC_DELAY_MS", null);
                 Windows.Click(window, "readToolStripMenuItem");
-                WaitForLine(window, 62, Spaced(data, 62, 16));
-                Assert.Equal(Enumerable.Range(0, 64).Select(b => b % 4 == 3 ? Spaced(new byte[16], 0, 16) : Spaced(data, b, 16)), HexLines(window));
+                WaitForLine(window, 62, Windows.Spaced(data, 62, 16));
+                Assert.Equal(Enumerable.Range(0, 64).Select(b => b % 4 == 3 ? Windows.Spaced(new byte[16], 0, 16) : Windows.Spaced(data, b, 16)), Windows.HexLines(window));
             }
             finally
             {
@@ -194,7 +173,7 @@ namespace CardTool.Tests
             string card = Cards.Put(dir, "Card Removed", Cards.Card(Cards.Atr(0x0B, 0x0014), "E004010012345678", 4, data));
             var main = Windows.Start("Card Removed");
             var window = Windows.OpenCard<RWCardFrm>(main);
-            WaitForLine(window, 27, Spaced(data, 27, 4));
+            WaitForLine(window, 27, Windows.Spaced(data, 27, 4));
 
             File.WriteAllText(card, "");
             Assert.Equal("Card has been removed.\nRead/Write operations disabled.", Ui.Answer());

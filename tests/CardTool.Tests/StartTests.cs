@@ -14,11 +14,14 @@ namespace CardTool.Tests
             Cards.Put(dir, "Start B", "");
 
             Ui.Post(() => new ReaderStatusFrm().Show());
+            var splash = Ui.Open<SplashFrm>();
             var main = Ui.Open<ReaderStatusFrm>();
             var dialog = Ui.Open<ChooseReaderFrm>();
 
             Assert.Equal(new[] { "Start A", "Start B" }, Ui.Do(() => Ui.Field<ComboBox>(dialog, "ReadercomboBox").Items.Cast<string>().ToArray()));
             Assert.True(Ui.Do(() => main.Visible));
+            // The splash goes by itself, the dialog still open.
+            Ui.Until(() => splash.IsDisposed, "the splash closed");
             Ui.CloseAll();
         }
     }

@@ -15,26 +15,6 @@ namespace CardTool.Tests
             Ui.CloseAll();
         }
 
-        private static string[] HexLines(Form f)
-        {
-            return Ui.Do(() => Ui.Field<RichTextBox>(f, "richTextBoxHex").Lines);
-        }
-
-        private static string Page(byte[] data, int page)
-        {
-            return string.Join(" ", data.Skip(page * 4).Take(4).Select(b => b.ToString("X2")));
-        }
-
-        private static void Type(Form f, int line, string text)
-        {
-            Ui.Post(() =>
-            {
-                RichTextBox tb = Ui.Field<RichTextBox>(f, "richTextBoxHex");
-                tb.Select(tb.GetFirstCharIndexFromLine(line), text.Length);
-                tb.SelectedText = text;
-            });
-        }
-
         [Fact]
         public void PagesAreReadAndWrittenUnderTheUltralightRules()
         {
@@ -43,20 +23,20 @@ namespace CardTool.Tests
             var main = Windows.Start("Ultralight");
             var window = Windows.OpenCard<RWMifUlFrm>(main);
 
-            Assert.Equal(Enumerable.Range(0, 44).Select(p => Page(data, p)), HexLines(window));
+            Assert.Equal(Enumerable.Range(0, 44).Select(p => Windows.Spaced(data, p, 4)), Windows.HexLines(window));
 
-            Type(window, 5, "AB");
+            Windows.Type(window, "richTextBoxHex", 5, "AB");
             Windows.Click(window, "writeToolStripMenuItem");
             Ui.Until(() => Cards.Data(card)[20] == 0xAB, "page 5 written");
             Assert.Equal(data[21], Cards.Data(card)[21]);
 
-            Type(window, 1, "CD");
+            Windows.Type(window, "richTextBoxHex", 1, "CD");
             Assert.Equal("Data from this line cannot be changed.", Ui.Answer());
-            Ui.Until(() => HexLines(window)[1] == Page(data, 1), "page 1 rolled back");
+            Ui.Until(() => Windows.HexLines(window)[1] == Windows.Spaced(data, 1, 4), "page 1 rolled back");
 
             foreach (int page in new[] { 3, 40 })
             {
-                Type(window, page, "EF");
+                Windows.Type(window, "richTextBoxHex", page, "EF");
                 Windows.Click(window, "writeToolStripMenuItem");
                 Assert.StartsWith("It is not recommended", Ui.Answer(DialogResult.Cancel));
             }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using SpringCardPCSC;
 
@@ -41,6 +42,28 @@ namespace CardTool.Tests
         public static string Text(Form f, string control)
         {
             return Ui.Do(() => Ui.Field<Control>(f, control).Text);
+        }
+
+        public static string[] HexLines(Form f)
+        {
+            return Ui.Do(() => Ui.Field<RichTextBox>(f, "richTextBoxHex").Lines);
+        }
+
+        /// <summary>A block of the data as the hex box shows it.</summary>
+        public static string Spaced(byte[] data, int block, int size)
+        {
+            return string.Join(" ", data.Skip(block * size).Take(size).Select(b => b.ToString("X2")));
+        }
+
+        /// <summary>Types over the start of a line of a box, as the user does.</summary>
+        public static void Type(Form f, string box, int line, string text)
+        {
+            Ui.Post(() =>
+            {
+                RichTextBox tb = Ui.Field<RichTextBox>(f, box);
+                tb.Select(tb.GetFirstCharIndexFromLine(line), text.Length);
+                tb.SelectedText = text;
+            });
         }
 
         public static void Click(Form f, string item)

@@ -159,10 +159,12 @@ namespace CardTool.Tests
             finally
             {
 #pragma warning disable 618
-                // The paused thread is never resumed by the program; it is here, so the run can end.
+                // The paused thread is never resumed by the program; it is here, and ends before the
+                // next test changes the readers under it.
                 if ((reading.ThreadState & ThreadState.Suspended) != 0)
                     reading.Resume();
 #pragma warning restore 618
+                reading.Join(15000);
             }
         }
 

@@ -395,6 +395,12 @@ namespace CardTool
                     InfoText += "\n\nKey to read sector " + sector + " :\n";
                     getLastAuthKey();
                 }
+                else
+                {
+                    // A sector that fails keeps its rows, so the later sectors stay in place.
+                    // cpt_read_done stays after the last sector read: a later call tries it again.
+                    index += block_read + sz_blocks;
+                }
             }
         }
 
@@ -854,6 +860,8 @@ namespace CardTool
             {
                 butRead.Text = "Stop Reading";
                 ReadThread = new Thread(new ThreadStart(this.ReadFullCard));
+                // A paused read is never resumed; it must not keep the program alive.
+                ReadThread.IsBackground = true;
                 ReadThread.Start();
             }
             else if (butRead.Text == "Stop Reading")
@@ -978,6 +986,8 @@ namespace CardTool
             else
             {
                 ReadThread = new Thread(new ThreadStart(this.ReadFullCard));
+                // A paused read is never resumed; it must not keep the program alive.
+                ReadThread.IsBackground = true;
                 ReadThread.Start();
             }
         }

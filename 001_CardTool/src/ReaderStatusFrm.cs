@@ -25,6 +25,8 @@ namespace CardTool
         public void SetReader(string readerName)
         {
             ReaderNameTb.Text = readerName;
+            // The card of the new reader is read afresh.
+            Reset();
             /**************************/
             /* CREATE A READER        */
             /**************************/

@@ -52,21 +52,31 @@ namespace CardTool.Tests
         }
 
         [Fact]
-        public void ClassicCardReadBySectorNamesTheKeyOfEachSector()
+        public void ClassicCardReadBySectorNamesTheKeyOfEachSectorAndKeepsEachOnItsRows()
         {
             byte[] data = Cards.Classic(64);
-            // Sector 2 opens with key B only.
+            // Sector 1 opens with no key the reader holds, sector 2 with key B only.
+            Array.Copy(Cards.Bytes("A0A1A2A3A4A5FF078069B0B1B2B3B4B5"), 0, data, 7 * 16, 16);
             Array.Copy(Cards.Bytes("112233445566"), 0, data, 11 * 16, 6);
             var window = Open("Card Classic", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, data));
 
             WaitForLine(window, 62, Windows.Spaced(data, 62, 16));
             string[] lines = Windows.HexLines(window);
             for (int b = 0; b < 64; b++)
-                Assert.Equal(b % 4 == 3 ? Windows.Spaced(new byte[16], 0, 16) : Windows.Spaced(data, b, 16), lines[b]);
+                Assert.Equal(b % 4 == 3 || b / 4 == 1 ? Windows.Spaced(new byte[16], 0, 16) : Windows.Spaced(data, b, 16), lines[b]);
             string info = Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text);
             Assert.Contains("Key to read sector 0 :\nkey in EEPROM - A - 00", info);
+            Assert.Contains("security status not statisfied", info);
+            Assert.DoesNotContain("Key to read sector 1 :", info);
             Assert.Contains("Key to read sector 2 :\nkey in EEPROM - B - 00", info);
             Assert.Contains("Key to read sector 15 :", info);
+
+            // A line of a sector read after the failed one is written to its own block.
+            Windows.Type(window, "richTextBoxHex", 8, "AB");
+            Windows.Click(window, "writeToolStripMenuItem");
+            string card = Path.Combine(dir, "Card Classic");
+            Ui.Until(() => Cards.Data(card)[8 * 16] == 0xAB, "block 8 written");
+            Assert.Equal(data.Skip(8 * 16 + 1).Take(15), Cards.Data(card).Skip(8 * 16 + 1).Take(15));
         }
 
         [Fact]
@@ -166,6 +176,36 @@ namespace CardTool.Tests
 #pragma warning restore 618
                 reading.Join(15000);
             }
+        }
+
+        [Fact]
+        public void AfterAPauseClosingTheWindowsEndsTheProgram()
+        {
+            Cards.Put(dir, "Card Paused", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, Cards.Classic(64)));
+            Environment.SetEnvironmentVariable("PCSC_DELAY_MS", "150");
+            // The windows run in a process of their own, which has to end once they are closed.
+            var start = new System.Diagnostics.ProcessStartInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName, "\"" + typeof(Program).Assembly.Location + "\" --pause-and-quit \"Card Paused\"") { UseShellExecute = false };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                bool ended = process.WaitForExit(30000);
+                if (!ended)
+                    process.Kill();
+                Assert.True(ended, "the program still runs after its windows closed");
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        /// <summary>In that process: opens the card, pauses the read and closes both windows.</summary>
+        public static void PauseAndQuit(string reader)
+        {
+            var main = Windows.Start(reader);
+            var window = Windows.OpenCard<RWCardFrm>(main);
+            Thread.Sleep(700);
+            Windows.Click(window, "pauseToolStripMenuItem");
+            Windows.Click(window, "quitToolStripMenuItem");
+            Ui.Until(() => window.IsDisposed, "the card window closed");
+            Ui.Do(() => main.Close());
+            Ui.Until(() => main.IsDisposed, "the main window closed");
         }
 
         [Fact]

@@ -53,22 +53,24 @@ namespace CardTool.Tests
         }
 
         [Fact]
-        public void ChangeReaderReloadsTheListAndSwitchesToTheNewReader()
+        public void ChangeReaderReloadsTheListAndSwitchesToTheNewReadersCard()
         {
-            Cards.Put(dir, "Main A", "");
+            Cards.Put(dir, "Main A", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, Cards.Classic(64)));
             var main = Windows.Start("Main A");
-            Ui.Until(() => Status(main).StartsWith("SCARD_STATE_EMPTY"), "the empty state");
+            Ui.Until(() => Windows.Text(main, "CardUidTb") == "A1B2C3D4", "the first reader's card");
 
             Ui.Post(() => Ui.Field<Button>(main, "buttonChangeReader").PerformClick());
             var dialog = Ui.Open<ChooseReaderFrm>();
-            Cards.Put(dir, "Main B", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, Cards.Classic(64)));
+            Cards.Put(dir, "Main B", Cards.Card(Cards.Atr(3, 3), "04A1B2C3D4E5F6", 4, Cards.Counting(176)));
             Ui.Do(() => Ui.Field<Button>(dialog, "buttonReload").PerformClick());
             Assert.Equal(new[] { "Main A", "Main B" }, Ui.Do(() => Ui.Field<ComboBox>(dialog, "ReadercomboBox").Items.Cast<string>().ToArray()));
 
             Windows.Choose(dialog, "Main B");
-            Ui.Until(() => Windows.Text(main, "CardTypeTb") == "MIFARE Standard 1K", "the new reader's card");
+            Ui.Until(() => Windows.Text(main, "CardUidTb") == "04A1B2C3D4E5F6", "the new reader's card");
             Assert.Equal("Main B", Windows.Text(main, "ReaderNameTb"));
+            Assert.Equal("MIFARE Ultralight", Windows.Text(main, "CardTypeTb"));
             Assert.True(Ui.Do(() => main.Visible));
+            Windows.OpenCard<RWMifUlFrm>(main);
         }
 
         [Fact]

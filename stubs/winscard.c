@@ -463,20 +463,21 @@ static int iso_command(reader *r, card *c, unsigned char cla, unsigned char ins,
         memcpy(f->data + off, data, lc);
         *changed = 1;
         return sw(out, 0, 0x90, 0x00);
-    case 0x84:
-        if (lc == 0) {
-            RAND_bytes(r->challenge, 8);
-            r->haschallenge = 1;
-            memcpy(out, r->challenge, 8);
-            return sw(out, 8, 0x90, 0x00);
-        } else {
-            unsigned char expected[8];
-            int ok = lc == 8 && r->haschallenge && c->haskey &&
-                     triple_des(c->key, r->challenge, expected) && memcmp(expected, data, 8) == 0;
-            r->haschallenge = 0;
-            r->isoauth = ok;
-            return ok ? sw(out, 0, 0x90, 0x00) : sw(out, 0, 0x69, 0x82);
-        }
+    case 0x84: /* GET CHALLENGE */
+        if (lc != 0)
+            return sw(out, 0, 0x67, 0x00);
+        RAND_bytes(r->challenge, 8);
+        r->haschallenge = 1;
+        memcpy(out, r->challenge, 8);
+        return sw(out, 8, 0x90, 0x00);
+    case 0x82: { /* EXTERNAL AUTHENTICATE: the challenge encrypted with the card's key */
+        unsigned char expected[8];
+        int ok = lc == 8 && r->haschallenge && c->haskey &&
+                 triple_des(c->key, r->challenge, expected) && memcmp(expected, data, 8) == 0;
+        r->haschallenge = 0;
+        r->isoauth = ok;
+        return ok ? sw(out, 0, 0x90, 0x00) : sw(out, 0, 0x69, 0x82);
+    }
     case 0x0E:
         if (f == NULL)
             return sw(out, 0, 0x69, 0x86);
@@ -702,7 +703,8 @@ DWORD SCardTransmit(LONG h, const void *send_pci, const unsigned char *send, DWO
     if (rc == SCARD_S_SUCCESS) {
         memcpy(recv, out, n);
         *recv_len = n;
-    } else {
+    } else if (rc != SCARD_E_INVALID_HANDLE) {
+        /* As in PC/SC, a handle that is not known leaves the receive length as it was. */
         *recv_len = 0;
     }
     pthread_mutex_unlock(&lock);
@@ -732,17 +734,23 @@ DWORD SCardControl(LONG h, DWORD code, const unsigned char *in, DWORD in_len,
     return rc;
 }
 
-/* The reader-name argument is a pointer-sized slot: it gets a pointer to the name. */
-DWORD SCardStatus(LONG h, char **name, DWORD *name_len, DWORD *state, DWORD *protocol,
+/* The reader name goes into the caller's buffer of *name_len characters, ended by two NULs; with
+   no buffer, only its length is given. */
+DWORD SCardStatus(LONG h, char *name, DWORD *name_len, DWORD *state, DWORD *protocol,
                   unsigned char *atr, DWORD *atr_len)
 {
     handle *hd = NULL;
     DWORD rc;
     pthread_mutex_lock(&lock);
     rc = handle_card(h, &hd);
+    if (rc == SCARD_S_SUCCESS && name != NULL && *name_len < (DWORD)strlen(hd->name) + 2)
+        rc = SCARD_E_INSUFFICIENT_BUFFER;
     if (rc == SCARD_S_SUCCESS) {
         int n = (DWORD)scratch.atrlen < *atr_len ? scratch.atrlen : (int)*atr_len;
-        *name = hd->name;
+        if (name != NULL) {
+            strcpy(name, hd->name);
+            name[strlen(hd->name) + 1] = '\0';
+        }
         *name_len = (DWORD)strlen(hd->name) + 2;
         *state = SCARD_SPECIFIC;
         *protocol = hd->share == SCARD_SHARE_DIRECT ? 0 : SCARD_PROTOCOL_T1;

@@ -82,6 +82,7 @@ namespace ValvoVex
         public const uint MAX_RECV_LEN = 0x104;
         static int nCard = 0;
         static int nContext = 0;
+        static int cardContext = 0;
         private const uint SCARD_STATE_UNAWARE = 0x00;
         private const uint SCARD_STATE_IGNORE = 0x01;
         private const uint SCARD_STATE_CHANGED = 0x02;
@@ -121,7 +122,7 @@ namespace ValvoVex
         [DllImport(@"winscard.dll", EntryPoint = "SCardControl", SetLastError = true)]
         internal static extern uint ControlR(Int32 hCard, uint ctlCode, [In] byte[] pbSendBuffer, uint cbSendLength, [In, Out] byte[] pbRecvBuffer, uint RecvBuffsize, out uint pcbRecvLength);
         [DllImport(@"winscard.dll", EntryPoint = "SCardStatus", SetLastError = true)]
-        internal static extern uint StatusCard(Int32 hCard, out IntPtr mszReaderNames, ref uint pcchReaderLen, out uint readerState, out uint protocol, [In, Out] byte[] ATRarray, ref uint ATRarryLength);
+        internal static extern uint StatusCard(Int32 hCard, IntPtr mszReaderNames, ref uint pcchReaderLen, out uint readerState, out uint protocol, [In, Out] byte[] ATRarray, ref uint ATRarryLength);
         [DllImport(@"WinScard.dll", EntryPoint = "SCardDisconnect")]
         public static extern uint DisconnectCard(Int32 hCard, Int32 Disposition);
         [DllImport(@"WinScard.dll", EntryPoint = "SCardReleaseContext")]
@@ -141,7 +142,10 @@ namespace ValvoVex
             Int32 nNotUsed1 = 0;
             Int32 nNotUsed2 = 0;
             // This sets the shared static context that CheckStatus, CheckStatus_Init,
-            // CheckStatus_Up and directConnect use, so getListReaders must run before them.
+            // CheckStatus_Up and directConnect use, so getListReaders must run before them. The
+            // context of an earlier call is released first.
+            if (nContext != 0)
+                Release(nContext);
             nContext = 0;
             EstablishContext(dwScope, nNotUsed1, nNotUsed2, ref nContext);
             //get list
@@ -196,11 +200,14 @@ namespace ValvoVex
             uint dwScope = 2; // SCARD_SCOPE_SYSTEM
             Int32 nNotUsed1 = 0;
             Int32 nNotUsed2 = 0;
-            // This local hides the static nContext, so this context is separate from the one used
-            // for status checks and is never released here.
+            // This context is separate from the one used for status checks. The one of the
+            // previous connection is released first, with the card handle that belonged to it.
+            if (cardContext != 0)
+                Release(cardContext);
             Int32 nContext = 0;
 
             EstablishContext(dwScope, nNotUsed1, nNotUsed2, ref nContext);
+            cardContext = nContext;
 
             uint dwShareMode = 1; // SCARD_SHARE_EXCLUSIVE
             Int32 l = SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1;
@@ -243,6 +250,8 @@ namespace ValvoVex
             System.Array.Copy(key, keys[nbKeys], 6);
             keyNumbers[nbKeys] = keyNumber;
             nbKeys++;
+            // The next ReadMif loads the keys again, the new one with them.
+            loaded = false;
 
             return SPCSC_SUCCESS;
         }
@@ -452,9 +461,17 @@ namespace ValvoVex
             uint ATRLength = SCARD_STATE_PRESENT;
             uint szReaderLen = MAX_RECV_LEN;
             byte[] ATRarray = new byte[32];
+            // No buffer for the reader names: the call only reports their length in szReaderLen.
             IntPtr szReaderName = IntPtr.Zero;
 
-            out_error = StatusCard(nCard, out szReaderName, ref szReaderLen, out pdwState, out ProtocolState, ATRarray, ref ATRLength).ToString();
+            out_error = StatusCard(nCard, szReaderName, ref szReaderLen, out pdwState, out ProtocolState, ATRarray, ref ATRLength).ToString();
+            // The ATR read is kept, as the status checks keep theirs, for GetAtrStr and CurrentATR.
+            if (out_error == "0")
+            {
+                AtrArray = new byte[ATRLength];
+                AtrSz = ATRLength;
+                Array.Copy(ATRarray, AtrArray, AtrSz);
+            }
             return out_error;
            
         }
@@ -507,11 +524,13 @@ namespace ValvoVex
             APDUCmd APDUIn = new APDUCmd(0xFF, 0xCA, 0xF0, 0x00, 0x00);
 
             // Each of these card queries drops the current connection and connects again first,
-            // then replies with whatever data the reader returns.
+            // then replies with the data the card returns, or null when the reader or card fails.
             DisconnectCard(nCard, SCARD_LEAVE_CARD);
-            ConnectCard();
+            if (ConnectCard() != SPCSC_SUCCESS)
+                return null;
             APDURsp APDUOut = new APDURsp();
-            Transmit(APDUIn, ref APDUOut);
+            if (!Transmit(APDUIn, ref APDUOut))
+                return null;
 
             return APDUOut.DataOut;
         }
@@ -521,9 +540,11 @@ namespace ValvoVex
             APDUCmd APDUIn = new APDUCmd(0xFF, 0xCA, 0x00, 0x00, 0x00);
 
             DisconnectCard(nCard, SCARD_LEAVE_CARD);
-            ConnectCard();
+            if (ConnectCard() != SPCSC_SUCCESS)
+                return null;
             APDURsp APDUOut = new APDURsp();
-            Transmit(APDUIn, ref APDUOut);
+            if (!Transmit(APDUIn, ref APDUOut))
+                return null;
 
             return APDUOut.DataOut;
         }
@@ -533,9 +554,11 @@ namespace ValvoVex
             APDUCmd APDUIn = new APDUCmd(0xFF, 0xCA, 0xF1, 0x00, 0x00);
 
             DisconnectCard(nCard, SCARD_LEAVE_CARD);
-            ConnectCard();
+            if (ConnectCard() != SPCSC_SUCCESS)
+                return null;
             APDURsp APDUOut = new APDURsp();
-            Transmit(APDUIn, ref APDUOut);
+            if (!Transmit(APDUIn, ref APDUOut))
+                return null;
 
             return APDUOut.DataOut;
         }
@@ -545,9 +568,11 @@ namespace ValvoVex
             APDUCmd APDUIn = new APDUCmd(0xFF, 0xCA, 0x00, 0x00, 0x03);
 
             DisconnectCard(nCard, SCARD_LEAVE_CARD);
-            ConnectCard();
+            if (ConnectCard() != SPCSC_SUCCESS)
+                return null;
             APDURsp APDUOut = new APDURsp();
-            Transmit(APDUIn, ref APDUOut);
+            if (!Transmit(APDUIn, ref APDUOut))
+                return null;
 
             return APDUOut.DataOutStr;
         }
@@ -581,8 +606,8 @@ namespace ValvoVex
         ///////////////////////////
         public static APDURsp ReadMif(byte sector, byte keyNumber)
         {
-            // Keys stored with SetKey are sent to the reader once, before the first read; loaded
-            // is set even if loading fails, so there is no retry.
+            // Keys stored with SetKey are sent to the reader before the first read after they were
+            // stored; loaded is set even if loading fails, so there is no retry.
             if (!loaded)
                 LoadKeys();
 
@@ -883,7 +908,8 @@ namespace ValvoVex
             byte[] respData = new byte[8]{encData[0], encData[1] , encData[2] , encData[3] , 
 				encData[4] , encData[5] , encData[6] , encData[7] };
 
-            APDUIn = new APDUCmd(0x00, 0x84, 0x00, 0x00, respData);
+            // EXTERNAL AUTHENTICATE carries the encrypted challenge back to the card.
+            APDUIn = new APDUCmd(0x00, 0x82, 0x00, 0x00, respData);
             APDUOut = new APDURsp();
             errTrans = Transmit(APDUIn, ref APDUOut);
             if (errTrans == false)

@@ -93,12 +93,13 @@ namespace CardTool.Tests
         public void ReadersAreListedAndConnected()
         {
             Cards.Put(dir, "VV Empty", "");
-            Reader("VV Card", Cards.Card(Cards.Atr(3, 1), "A1B2C3D4", 16, Cards.Classic(64)));
+            Reader("VV Card", Cards.Card(Cards.Atr(3, 2), "A1B2C3D4", 16, Cards.Classic(256)));
             Assert.Equal(new[] { "VV Card", "VV Empty" }, SPCSC.getListReaders());
 
             Assert.Equal(SPCSC.SPCSC_SUCCESS, SPCSC.ConnectCard());
             Assert.NotEqual(0, SPCSC.GetHCard());
             Assert.Equal("0", SPCSC.GetAtr());
+            Assert.Equal(Cards.Atr(3, 2), SPCSC.GetAtrStr());
             Assert.Contains("INUSE", SPCSC.CheckStatus());
             Assert.Equal(SPCSC.SPCSC_SUCCESS, SPCSC.Reconnect());
             SPCSC.Disconnect();
@@ -149,13 +150,18 @@ namespace CardTool.Tests
         public void CardInformationComesFromTheCard()
         {
             string atr = Cards.Atr(0x0B, 0x0014);
-            Reader("VV Info", Cards.Card(atr, "E004010012345678", 4, Cards.Counting(112)));
+            string path = Reader("VV Info", Cards.Card(atr, "E004010012345678", 4, Cards.Counting(112)));
             SPCSC.ConnectCard();
 
             Assert.Equal(Cards.Bytes("E004010012345678"), SPCSC.GetCardUid());
             Assert.Equal(Cards.Bytes(atr), SPCSC.GetCardId());
             Assert.Equal(new byte[] { 0x0B, 0x00, 0x14 }, SPCSC.GetCardType());
             Assert.Equal("E0 04 01", SPCSC.GetCardSubType());
+
+            // With the card gone, there is nothing to give.
+            File.WriteAllText(path, "");
+            Assert.Null(SPCSC.GetCardId());
+            Assert.Null(SPCSC.GetCardUid());
             SPCSC.Disconnect();
         }
 

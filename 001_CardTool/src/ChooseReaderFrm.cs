@@ -104,6 +104,7 @@ namespace CardTool
                         connect = true;
                     }
                 }
+                CardToolRegistry.Close();
             }
             catch (Exception)
             {
@@ -144,6 +145,7 @@ namespace CardTool
                     // false: no exception when the value is already absent.
                     CardToolRegistry.DeleteValue("AutoConnect", false);
                 }
+                CardToolRegistry.Close();
             }
             catch (Exception)
             {

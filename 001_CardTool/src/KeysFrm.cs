@@ -351,9 +351,9 @@ namespace CardTool {
         private bool IsKeyString(string s) {
             // "0x" is stripped before "x"; the other order would leave a stray "0" per byte.
             // Example: "0xA0 0xA1 0xA2 0xA3 0xA4 0xA5" becomes "A0A1A2A3A4A5", 12 characters, so
-            // it is accepted.
+            // it is accepted. Anything but twelve hex digits is refused.
             string tmp = s.Replace(" ","").Replace("0x","").Replace("x","");
-            if (tmp.Length != 12) {
+            if (!System.Text.RegularExpressions.Regex.IsMatch(tmp, "^[0-9A-Fa-f]{12}$")) {
                 return false;
             }
             return true;

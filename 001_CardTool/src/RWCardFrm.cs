@@ -432,18 +432,18 @@ namespace CardTool
                     }
                 }
             }
-            if (Response.SW1 != 0x90 || Response.SW2 != 0x00)
+            if (Response == null || Response.SW1 != 0x90 || Response.SW2 != 0x00)
             {
                 for (j = 16; j < 20; j++)
                 {
-                    if (keys[byteToAscii((byte)j)] != "")
+                    if (keys[byteToString((byte)j)] != "")
                     {
                         SCARD.DefaultCardChannel.Connect();
                         Response = SCARD.DefaultCardChannel.Transmit(new CAPDU(0xFF, 0xF3, 0x00, j, keys[byteToString(j)]));
                         if (Response.SW1 == 0x90 && Response.SW2 == 0x00)
                         {
                             lastApduOut = Response.AsString();
-                            InfoText += "Reading sector " + sector + " with key " + j + " (" + keys[(int)j] + ") ";
+                            InfoText += "Reading sector " + sector + " with key " + j + " (" + keys[byteToString(j)] + ") ";
                             break;
                         }
                         else
@@ -525,7 +525,7 @@ namespace CardTool
             {
                 CardBuffer durp = SCARD.DefaultCardChannel.Control(new CardBuffer("5833"));
 
-                if (durp.Bytes[0] == 0 && durp.Bytes.Length == 2)
+                if (durp.Bytes.Length == 2 && durp.Bytes[0] == 0)
                 {
                     decodeKey(durp.Bytes[1]);
                 }
@@ -650,13 +650,14 @@ namespace CardTool
                                   writeDatas);
             }
             MessageBox.Show("Writing data to card with APDU :\n" + write.AsString());
-            ConnectAndTransmit(write);
+            RAPDU resp = ConnectAndTransmit(write);
 
             this.ApduSentTb.Text = lastApduIn;
             this.ApduRecvTb.Text = lastApduOut;
 
             this.CurrentLine = -1;
-            for (int j = 0; j < sz_blocks; j++)
+            // The local copy takes the bytes only once the card has taken them.
+            for (int j = 0; j < sz_blocks && resp.SW1 == 0x90 && resp.SW2 == 0x00; j++)
             {
                 this.cardContent[((block) * sz_blocks) + j] = Convert.ToByte(int.Parse(this.cardContentDg.Rows[block].Cells[j].Value.ToString(),
                                                                                                  System.Globalization.NumberStyles.HexNumber));
@@ -697,7 +698,7 @@ namespace CardTool
                                   (byte)(line & 0xFF),
                                   writeDatas);
             }
-            ConnectAndTransmit(write);
+            RAPDU resp = ConnectAndTransmit(write);
 
             this.richTextBoxInfo.Text += "Sending " + lastApduIn + "\n";
             this.richTextBoxInfo.Text += "Received " + lastApduOut + "\n";
@@ -707,8 +708,9 @@ namespace CardTool
 
             this.CurrentLine = -1;
 
-            // The local copy takes the written bytes, so later rollbacks and comparisons use them.
-            for (int j = 0; j < sz_blocks; j++)
+            // The local copy takes the written bytes once the card has taken them, so later
+            // rollbacks and comparisons use them.
+            for (int j = 0; j < sz_blocks && resp.SW1 == 0x90 && resp.SW2 == 0x00; j++)
             {
                 this.cardContent[((line) * sz_blocks) + j] = writeDatas[j];
             }
@@ -947,7 +949,7 @@ namespace CardTool
                 }
                 else
                 {
-                    if (this.writable[e.RowIndex] == "orange")
+                    if (this.writable[this.CurrentLine] == "orange")
                     {
                         DialogResult res = MessageBox.Show("It is not recommended that you write data on this block.\nMake sure that you have fully understood card documentation before writing.\nContinue anyway?", "Warning", MessageBoxButtons.OKCancel);
                         if (res != DialogResult.Cancel)
@@ -967,10 +969,15 @@ namespace CardTool
         }
 
         /// <summary>
-        /// The first call starts ReadThread; later calls read on the UI thread and then refresh.
+        /// The first call starts ReadThread; later calls read on the UI thread and then refresh,
+        /// once ReadThread has ended or is paused.
         /// </summary>
         private void StartReading()
         {
+            if (ReadThread != null && ReadThread.IsAlive && (ReadThread.ThreadState & ThreadState.Suspended) == 0)
+            {
+                return;
+            }
             if (ReadThread != null)
             {
                 try
@@ -1162,17 +1169,22 @@ namespace CardTool
 
         /// <summary>
         /// Each character becomes two hex digits and a space. The (byte) cast keeps only the low 8
-        /// bits of the character code.
+        /// bits of the character code. A character that still shows the byte of the hex line, such
+        /// as the dot of a non-printable byte, keeps that byte.
         /// </summary>
         private void LineFromAsciiTbToHexTb(int Line, int cursorPosition)
         {
             string LineContent = GetLine(this.richTextBoxASCII, Line);
+            string[] words = GetLine(this.richTextBoxHex, Line).Split(' ');
             string HexLine = "";
 
             for (int j = 0; j < sz_blocks; j++)
             {
+                byte value = (byte)Convert.ToChar(LineContent[j]);
+                if (words[j] != "" && byteToAscii(Convert.ToByte(int.Parse(words[j], System.Globalization.NumberStyles.HexNumber))) == LineContent[j].ToString())
+                    value = Convert.ToByte(int.Parse(words[j], System.Globalization.NumberStyles.HexNumber));
                 HexLine +=
-                    String.Format("{0:X02}", (byte)Convert.ToChar(LineContent[j])) + " ";
+                    String.Format("{0:X02}", value) + " ";
             }
 
             int numChar;
@@ -1237,6 +1249,12 @@ namespace CardTool
                 DialogResult result = MessageBox.Show("It is not recommended that you write data on this block.\nMake sure that you have fully understood card documentation before writing.\nContinue anyway?", "Warning", MessageBoxButtons.OKCancel);
                 if (result != DialogResult.Cancel)
                     this.WriteLine(this.CurrentLineChanged);
+                else
+                {
+                    // The line not written shows the card's bytes again.
+                    RollBackLineHex(this.richTextBoxHex, this.CurrentLineChanged);
+                    RollBackLineAscii(this.richTextBoxASCII, this.CurrentLineChanged);
+                }
             }
             else
                 this.WriteLine(this.CurrentLineChanged);
@@ -1327,13 +1345,14 @@ namespace CardTool
         }
 
         /// <summary>
-        /// Up and Down move the caret back one character so that skipSpacesFw lands it on a digit.
+        /// Up and Down move the caret back one character, unless it is at the start, so that
+        /// skipSpacesFw lands it on a digit.
         /// Moving off a pending line asks whether to write it: No restores both boxes from
         /// cardContent, Yes writes it. The caret is restored after the dialog.
         /// </summary>
         private void richTextBoxHex_KeyUp(object sender, KeyEventArgs e)
         {
-            if ((e.KeyCode == Keys.Down) || (e.KeyCode == Keys.Up))
+            if (((e.KeyCode == Keys.Down) || (e.KeyCode == Keys.Up)) && this.richTextBoxHex.SelectionStart > 0)
             {
                 this.richTextBoxHex.SelectionStart -= 1;
             }
@@ -1387,7 +1406,7 @@ namespace CardTool
 
         private void richTextBoxASCII_KeyUp(object sender, KeyEventArgs e)
         {
-            if ((e.KeyCode == Keys.Down) || (e.KeyCode == Keys.Up))
+            if (((e.KeyCode == Keys.Down) || (e.KeyCode == Keys.Up)) && this.richTextBoxASCII.SelectionStart > 0)
             {
                 this.richTextBoxASCII.SelectionStart -= 1;
             }
@@ -1542,7 +1561,8 @@ namespace CardTool
                 richTextBoxASCII.Location = new Point(richTextBoxHex.Location.X + richTextBoxHex.Size.Width + 5, richTextBoxASCII.Location.Y);
                 richTextBoxASCII.Size = new Size(newAsciiWidth, richTextBoxASCII.Size.Height);
                 richTextBoxInfo.Location = new Point(richTextBoxASCII.Location.X + richTextBoxASCII.Size.Width + 5, richTextBoxInfo.Location.Y);
-                int newInfoWidth = richTextBoxInfo.Size.Width - hexSpacing;
+                // The designer's width of 255 px, so that repeated resizes do not add up.
+                int newInfoWidth = 255 - hexSpacing;
                 if (newInfoWidth < 50) newInfoWidth = 50;
                 richTextBoxInfo.Size = new Size(newInfoWidth, richTextBoxInfo.Size.Height);
             }

@@ -426,9 +426,10 @@ namespace CardTool
 				cardContent[k] = temp[k];
 		}
 
-		private void WriteBlock(byte page, byte[] block_content)
+		private bool WriteBlock(byte page, byte[] block_content)
 		{
-			// Only four-byte pages are sent; any other length is dropped without a message.
+			// Only four-byte pages are sent; any other length is dropped without a message. The
+			// result tells whether the card took the page.
 			if (block_content.Length == 4)
 			{
 				SpringCardPCSC.RAPDU rapdu = SpringCardPCSC.SCARD.DefaultCardChannel.Transmit(new SpringCardPCSC.CAPDU(0xFF, 0xD6, 0x00, page, block_content));
@@ -437,7 +438,7 @@ namespace CardTool
 				if (rapdu == null)
 				{
 					InfoText += "Failed to write Page " + page.ToString() + " (PC/SC error)\n";
-					return;
+					return false;
 				}
 
 				// Full transaction was performed: check status   
@@ -445,7 +446,9 @@ namespace CardTool
 					InfoText += "Failed to write Page " + page.ToString() + " (" + rapdu.SWString + ")\n";
 				else
 					InfoText = "Page " + page.ToString() + " written\n";
+				return rapdu.SW == 0x9000;
 			}
+			return false;
 		}
 		#endregion
 
@@ -465,11 +468,18 @@ namespace CardTool
 					"Make sure that you have fully understood card documentation before writing.\n" +
 					"Continue anyway?", "Warning", MessageBoxButtons.OKCancel) != DialogResult.Cancel)
 					WriteLine(CurrentLineChanged);
+				else
+				{
+					// The page not written shows the card's bytes again.
+					RollBackLineHex(richTextBoxHex, CurrentLineChanged);
+					RollBackLineAscii(richTextBoxASCII, CurrentLineChanged);
+				}
 			}
 			else
 				WriteLine(CurrentLineChanged);
 
-			// This is cleared whether the page was written or the warning was cancelled.
+			// This is cleared whether the page was written or the warning was cancelled and the page
+			// rolled back.
 			CurrentLineChanged = -1;
 		}
 
@@ -491,16 +501,16 @@ namespace CardTool
 				newLine[j] = Convert.ToByte(Int32.Parse(sep_words[j], System.Globalization.NumberStyles.HexNumber));
 			}
 			// line is 0 to 43 here, so the cast to a page number is exact.
-			WriteBlock((byte)line, newLine);
+			bool written = WriteBlock((byte)line, newLine);
 			richTextBoxInfo.Text += InfoText;
 			richTextBoxInfo.Select(richTextBoxInfo.Text.Length, 0);
 			richTextBoxInfo.ScrollToCaret();
 			CurrentLine = -1;
 			//update cardContent array
-			for (int k = 0; k < sz_blocks; k++)
+			for (int k = 0; k < sz_blocks && written; k++)
 			{
-				// cardContent takes the parsed bytes whatever the card answered, so it tracks the
-				// screen rather than a fresh read.
+				// cardContent takes the parsed bytes once the card has taken them, so it tracks
+				// the card.
 				cardContent[(line * sz_blocks) + k] = newLine[k];
 			}
 		}
@@ -692,12 +702,18 @@ namespace CardTool
 			string contenuASCII;
 			string contenuHexa = "";
 			contenuASCII = GetLine(richTextBoxASCII, Line);
+			string[] TabOfHexaString = GetLine(richTextBoxHex, Line).Split(' ');
 			for (int i = 0; i < sz_blocks; i++)
 			{
 				// Every byte gets a trailing space, the last one too, so the rebuilt hex line is
 				// one character longer than a loaded one; WriteLine parses only the first four
-				// tokens. The cast keeps only the low eight bits of each character.
-				contenuHexa += String.Format("{0:X02}", (byte)Convert.ToChar(contenuASCII[i]));
+				// tokens. The cast keeps only the low eight bits of each character. A character
+				// that still shows the byte of the hex line, such as the dot of a non-printable
+				// byte, keeps that byte.
+				byte value = (byte)Convert.ToChar(contenuASCII[i]);
+				if (TabOfHexaString[i] != "" && byteToAscii(Convert.ToByte(Int32.Parse(TabOfHexaString[i], System.Globalization.NumberStyles.HexNumber))) == contenuASCII[i].ToString())
+					value = Convert.ToByte(Int32.Parse(TabOfHexaString[i], System.Globalization.NumberStyles.HexNumber));
+				contenuHexa += String.Format("{0:X02}", value);
 				contenuHexa = contenuHexa + " ";
 			}
 
@@ -786,7 +802,8 @@ namespace CardTool
 
 		private void richTextBoxHex_KeyUp(System.Object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if ((e.KeyCode == Keys.Down) || (e.KeyCode == Keys.Up))
+			// At the very start there is no character to step back over.
+			if (((e.KeyCode == Keys.Down) || (e.KeyCode == Keys.Up)) && richTextBoxHex.SelectionStart > 0)
 				richTextBoxHex.SelectionStart -= 1;
 
 			skipSpacesFw(richTextBoxHex, false);
@@ -831,7 +848,7 @@ namespace CardTool
 
 		private void richTextBoxASCII_KeyUp(System.Object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if ((e.KeyCode == Keys.Down) || (e.KeyCode == Keys.Up))
+			if (((e.KeyCode == Keys.Down) || (e.KeyCode == Keys.Up)) && richTextBoxASCII.SelectionStart > 0)
 				richTextBoxASCII.SelectionStart -= 1;
 			skipSpacesFw(richTextBoxASCII, true);
 
@@ -944,8 +961,8 @@ namespace CardTool
 		public string byteToAscii(byte value)
 		{
 			// Bytes 0x20 to 0x7F show as themselves, for example 0x41 as "A"; all others show as
-			// ".", as does 0x2E itself. Converting an ASCII line back to hex therefore turns every
-			// "." into 0x2E.
+			// ".", as does 0x2E itself. Converting an ASCII line back to hex keeps the byte under
+			// each unchanged character, so a "." typed over a printable byte becomes 0x2E.
 			if (value < 0x20 || value > 0x7f)
 				return ".";
 			else

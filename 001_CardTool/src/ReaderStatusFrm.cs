@@ -207,19 +207,27 @@ namespace CardTool
             // PC/SC GET DATA command for the card UID.
             CAPDU c = new CAPDU("FF CA 00 00 00");
 
-            // The timer is stopped so no status poll starts while the channel is connected.
+            // The timer is stopped so no status poll starts while the channel is connected. It runs
+            // again, and the channel is closed, even when the card goes before it answers.
             timerStatus.Enabled = false;
-            SCARD.DefaultCardChannel.Connect();
-            RAPDU r = SCARD.DefaultCardChannel.Transmit(c);
+            RAPDU r;
+            try
+            {
+                SCARD.DefaultCardChannel.Connect();
+                r = SCARD.DefaultCardChannel.Transmit(c);
 
-            CardUidTb.Text = r.data.AsString();
+                CardUidTb.Text = r.data.AsString();
+            }
+            finally
+            {
+                SCARD.DefaultCardChannel.Disconnect();
+                timerStatus.Enabled = true;
+            }
 
-            SCARD.DefaultCardChannel.Disconnect();
-            timerStatus.Enabled = true;
-
-            // Returns the first 6 hex digits without spaces, e.g. "04 A1 B2 C3" gives "04A1B2".
-            // This throws if fewer than 3 bytes come back.
-            return r.data.AsString().Replace(" ","").Substring(0, 6);
+            // Returns the first 6 hex digits without spaces, e.g. "04 A1 B2 C3" gives "04A1B2",
+            // or the whole UID when it is shorter.
+            string uid = r.data.AsString().Replace(" ", "");
+            return uid.Length < 6 ? uid : uid.Substring(0, 6);
         }
 
         public void GetCardType()

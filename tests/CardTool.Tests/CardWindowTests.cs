@@ -77,6 +77,20 @@ namespace CardTool.Tests
             string card = Path.Combine(dir, "Card Classic");
             Ui.Until(() => Cards.Data(card)[8 * 16] == 0xAB, "block 8 written");
             Assert.Equal(data.Skip(8 * 16 + 1).Take(15), Cards.Data(card).Skip(8 * 16 + 1).Take(15));
+
+            // A block the card refuses to write keeps the bytes it has: leaving the line rolls back to them.
+            Windows.Type(window, "richTextBoxHex", 4, "AB");
+            Windows.Click(window, "writeToolStripMenuItem");
+            Windows.Type(window, "richTextBoxHex", 4, "CD");
+            Ui.Post(() =>
+            {
+                RichTextBox hex = Ui.Field<RichTextBox>(window, "richTextBoxHex");
+                hex.SelectionStart = hex.GetFirstCharIndexFromLine(6) + 1;
+                Ui.Raise(hex, "OnKeyUp", new KeyEventArgs(Keys.Down));
+            });
+            Assert.Equal("You haven't recorded line 4\nWould you like to write it to card ?", Ui.Answer(DialogResult.No));
+            Assert.Equal(Windows.Spaced(new byte[16], 0, 16), Windows.HexLines(window)[4]);
+            Assert.Equal(data.Skip(4 * 16).Take(16), Cards.Data(card).Skip(4 * 16).Take(16));
         }
 
         [Fact]
@@ -107,17 +121,27 @@ namespace CardTool.Tests
             Ui.Answer(DialogResult.OK);
             Ui.Until(() => Cards.Data(card)[28] == 0xEF, "block 7 written");
 
-            // From the ASCII box, leaving the line and answering Yes.
-            Windows.Type(window, "richTextBoxASCII", 40, "Z");
+            // From the ASCII box, leaving the line and answering Yes: the bytes shown as dots stay.
+            Windows.Type(window, "richTextBoxASCII", 16, "Z");
             Ui.Post(() =>
             {
                 RichTextBox ascii = Ui.Field<RichTextBox>(window, "richTextBoxASCII");
-                ascii.SelectionStart = ascii.GetFirstCharIndexFromLine(41) + 2;
+                ascii.SelectionStart = ascii.GetFirstCharIndexFromLine(17) + 2;
                 Ui.Raise(ascii, "OnKeyUp", new KeyEventArgs(Keys.Down));
             });
-            Assert.Equal("You haven't recorded line 40\nWould you like to write it to card ?", Ui.Answer(DialogResult.Yes));
-            Ui.Until(() => Cards.Data(card)[160] == (byte)'Z', "block 40 written");
-            Assert.Equal(data[161], Cards.Data(card)[161]);
+            Assert.Equal("You haven't recorded line 16\nWould you like to write it to card ?", Ui.Answer(DialogResult.Yes));
+            Ui.Until(() => Cards.Data(card)[64] == (byte)'Z', "block 16 written");
+            Assert.Equal(data.Skip(65).Take(3), Cards.Data(card).Skip(65).Take(3));
+
+            // Up with the caret at the very start of a box leaves it there.
+            foreach (string box in new[] { "richTextBoxHex", "richTextBoxASCII" })
+                Assert.Equal(0, Ui.Do(() =>
+                {
+                    RichTextBox tb = Ui.Field<RichTextBox>(window, box);
+                    tb.Select(0, 0);
+                    Ui.Raise(tb, "OnKeyUp", new KeyEventArgs(Keys.Up));
+                    return tb.SelectionStart;
+                }));
         }
 
         [Fact]
@@ -156,6 +180,8 @@ namespace CardTool.Tests
             Thread reading = Ui.Field<Thread>(window, "ReadThread");
             try
             {
+                // Read while the read runs leaves the card to it.
+                Windows.Click(window, "readToolStripMenuItem");
                 Thread.Sleep(700);
                 Windows.Click(window, "pauseToolStripMenuItem");
                 WaitForLine(window, 1, Windows.Spaced(data, 1, 16));
@@ -165,6 +191,7 @@ namespace CardTool.Tests
                 Windows.Click(window, "readToolStripMenuItem");
                 WaitForLine(window, 62, Windows.Spaced(data, 62, 16));
                 Assert.Equal(Enumerable.Range(0, 64).Select(b => b % 4 == 3 ? Windows.Spaced(new byte[16], 0, 16) : Windows.Spaced(data, b, 16)), Windows.HexLines(window));
+                Assert.Equal(2, Ui.Do(() => Ui.Field<RichTextBox>(window, "richTextBoxInfo").Text).Split(new[] { "Key to read sector 15 :" }, StringSplitOptions.None).Length);
             }
             finally
             {

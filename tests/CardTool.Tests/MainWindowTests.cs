@@ -39,6 +39,21 @@ namespace CardTool.Tests
             Ui.Until(() => Status(main).StartsWith("SCARD_STATE_EMPTY"), "the empty state");
             Assert.Equal("", Windows.Text(main, "CardAtrTb") + Windows.Text(main, "CardUidTb") + Windows.Text(main, "CardTypeTb"));
             Assert.False(Ui.Do(() => read.Enabled || Ui.Field<TextBox>(main, "SubTypeTb").Visible));
+
+            // A card with a UID shorter than three bytes still shows its type.
+            File.WriteAllText(card, Cards.Card(Cards.Atr(0x0B, 0x0014), "0102", 4, Cards.Counting(112)));
+            Ui.Until(() => Windows.Text(main, "CardTypeTb") == "ICODE SLI", "the type of a card with a short UID");
+            Assert.Equal("0102", Windows.Text(main, "CardUidTb"));
+
+            // A card taken out while its UID is read leaves the reader polled.
+            File.WriteAllText(card, "");
+            Ui.Until(() => Status(main).StartsWith("SCARD_STATE_EMPTY"), "the empty state");
+            Environment.SetEnvironmentVariable("PCSC_DELAY_MS", "1500");
+            File.WriteAllText(card, Cards.Card(Cards.Atr(0x0B, 0x0014), "E004010012345678", 4, Cards.Counting(112)));
+            System.Threading.Thread.Sleep(600);
+            File.WriteAllText(card, "");
+            Environment.SetEnvironmentVariable("PCSC_DELAY_MS", null);
+            Ui.Until(() => Status(main).StartsWith("SCARD_STATE_EMPTY") && Ui.Field<Timer>(main, "timerStatus").Enabled, "the empty state after the UID read failed");
         }
 
         [Fact]

@@ -42,6 +42,22 @@ namespace CardTool.Tests
             }
             Assert.Equal(data, Cards.Data(card).Select((b, i) => i == 20 ? data[20] : b).ToArray());
 
+            // A letter typed over the dots of page 6 changes its byte alone.
+            Windows.Type(window, "richTextBoxASCII", 6, "Z");
+            Windows.Click(window, "writeToolStripMenuItem");
+            Ui.Until(() => Cards.Data(card)[24] == (byte)'Z', "page 6 written");
+            Assert.Equal(data.Skip(25).Take(3), Cards.Data(card).Skip(25).Take(3));
+
+            // Up with the caret at the very start of a box leaves it there.
+            foreach (string box in new[] { "richTextBoxHex", "richTextBoxASCII" })
+                Assert.Equal(0, Ui.Do(() =>
+                {
+                    RichTextBox tb = Ui.Field<RichTextBox>(window, box);
+                    tb.Select(0, 0);
+                    Ui.Raise(tb, "OnKeyUp", new KeyEventArgs(Keys.Up));
+                    return tb.SelectionStart;
+                }));
+
             Windows.Click(window, "aboutToolStripMenuItem");
             var about = Ui.Open<AboutBoxFrm>();
             Ui.Do(() => about.Close());

@@ -1181,8 +1181,9 @@ namespace CardTool
             for (int j = 0; j < sz_blocks; j++)
             {
                 byte value = (byte)Convert.ToChar(LineContent[j]);
-                if (words[j] != "" && byteToAscii(Convert.ToByte(int.Parse(words[j], System.Globalization.NumberStyles.HexNumber))) == LineContent[j].ToString())
-                    value = Convert.ToByte(int.Parse(words[j], System.Globalization.NumberStyles.HexNumber));
+                byte old = words[j] != "" ? Convert.ToByte(int.Parse(words[j], System.Globalization.NumberStyles.HexNumber)) : value;
+                if (byteToAscii(old) == LineContent[j].ToString())
+                    value = old;
                 HexLine +=
                     String.Format("{0:X02}", value) + " ";
             }

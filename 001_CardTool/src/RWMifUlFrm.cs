@@ -711,8 +711,9 @@ namespace CardTool
 				// that still shows the byte of the hex line, such as the dot of a non-printable
 				// byte, keeps that byte.
 				byte value = (byte)Convert.ToChar(contenuASCII[i]);
-				if (TabOfHexaString[i] != "" && byteToAscii(Convert.ToByte(Int32.Parse(TabOfHexaString[i], System.Globalization.NumberStyles.HexNumber))) == contenuASCII[i].ToString())
-					value = Convert.ToByte(Int32.Parse(TabOfHexaString[i], System.Globalization.NumberStyles.HexNumber));
+				byte old = TabOfHexaString[i] != "" ? Convert.ToByte(Int32.Parse(TabOfHexaString[i], System.Globalization.NumberStyles.HexNumber)) : value;
+				if (byteToAscii(old) == contenuASCII[i].ToString())
+					value = old;
 				contenuHexa += String.Format("{0:X02}", value);
 				contenuHexa = contenuHexa + " ";
 			}

@@ -50,13 +50,7 @@ namespace CardTool.Tests
 
             // Up with the caret at the very start of a box leaves it there.
             foreach (string box in new[] { "richTextBoxHex", "richTextBoxASCII" })
-                Assert.Equal(0, Ui.Do(() =>
-                {
-                    RichTextBox tb = Ui.Field<RichTextBox>(window, box);
-                    tb.Select(0, 0);
-                    Ui.Raise(tb, "OnKeyUp", new KeyEventArgs(Keys.Up));
-                    return tb.SelectionStart;
-                }));
+                Assert.Equal(0, Windows.UpAtStart(window, box));
 
             Windows.Click(window, "aboutToolStripMenuItem");
             var about = Ui.Open<AboutBoxFrm>();

@@ -66,6 +66,18 @@ namespace CardTool.Tests
             });
         }
 
+        /// <summary>Releases Up with the caret at the very start of a box; returns where the caret is then.</summary>
+        public static int UpAtStart(Form f, string box)
+        {
+            return Ui.Do(() =>
+            {
+                RichTextBox tb = Ui.Field<RichTextBox>(f, box);
+                tb.Select(0, 0);
+                Ui.Raise(tb, "OnKeyUp", new KeyEventArgs(Keys.Up));
+                return tb.SelectionStart;
+            });
+        }
+
         public static void Click(Form f, string item)
         {
             Ui.Post(() => Ui.Field<ToolStripItem>(f, item).PerformClick());

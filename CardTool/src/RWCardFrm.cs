@@ -264,8 +264,8 @@ namespace CardTool
             // reader's le_max.
             if (nb_blocks > 0 && sz_blocks > 0 && ((sz_blocks * nb_blocks) < MAX_DATA_OUT) && le_max >= (sz_blocks * nb_blocks))
             {
-                byte block_number = (byte)(sz_blocks * nb_blocks);
-                string totalblockstr = "FF B0 00 00 " + String.Format("{0:X02}", block_number);
+                byte nb_bytes = (byte)(sz_blocks * nb_blocks);
+                string totalblockstr = "FF B0 00 00 " + String.Format("{0:X02}", nb_bytes);
 
                 CAPDU ReadCommand = new CAPDU(totalblockstr);
                 RAPDU Response = ConnectAndTransmit(ReadCommand);
@@ -337,7 +337,7 @@ namespace CardTool
         /// </summary>
         public void ReadMifareCard(string type)
         {
-            int step_read = 0x10, i, j;
+            int nb_sectors = 0x10, i, j;
             RAPDU Response;
             int index = cpt_read_done;
 
@@ -355,14 +355,14 @@ namespace CardTool
                 }
             }
 
-            // step_read is the sector count the loop stops at: 0x10 by default and 0x28 (40) for
+            // nb_sectors is the sector count the loop stops at: 0x10 by default and 0x28 (40) for
             // these two types.
             if (type == "0002" || type == "0200")
             {
-                step_read = 0x28;
+                nb_sectors = 0x28;
             }
 
-            for (byte sector = (byte)(start_block); sector < step_read; sector++)
+            for (byte sector = (byte)(start_block); sector < nb_sectors; sector++)
             {
                 // Sectors 0 to 31 start at block sector*4 and read 0x30 bytes (three 16-byte
                 // blocks). From sector 32 they start at 0x80 + 16*(sector-32), so sector 33 starts
@@ -523,11 +523,11 @@ namespace CardTool
         {
             if (type == "0001" || type == "0002" || type == "0200" || type == "0400")
             {
-                CardBuffer durp = SCARD.DefaultCardChannel.Control(new CardBuffer("5833"));
+                CardBuffer reply = SCARD.DefaultCardChannel.Control(new CardBuffer("5833"));
 
-                if (durp.Bytes.Length == 2 && durp.Bytes[0] == 0)
+                if (reply.Bytes.Length == 2 && reply.Bytes[0] == 0)
                 {
-                    decodeKey(durp.Bytes[1]);
+                    decodeKey(reply.Bytes[1]);
                 }
             }
         }
@@ -541,7 +541,7 @@ namespace CardTool
             byte ram = 1 << 7;
             byte eeprom = 1 << 6;
             byte A_and_B = 1 << 5;
-            byte keyRam = (byte)(key & 0x0F);
+            byte slot = (byte)(key & 0x0F);
 
             if ((key & ram) > 0)
             {
@@ -559,7 +559,7 @@ namespace CardTool
             {
                 InfoText += "- A ";
             }
-            InfoText += "- " + byteToString(keyRam) + "\n";
+            InfoText += "- " + byteToString(slot) + "\n";
         }
 
         /// <summary>

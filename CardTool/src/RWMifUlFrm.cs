@@ -759,24 +759,24 @@ namespace CardTool
 
 		private void skipSpacesBack(RichTextBox Tb, bool spaceAllowed)
 		{
-			int bm = Tb.SelectionStart;
+			int selectionStart = Tb.SelectionStart;
 			SelectOneChar(Tb);
 			// Char 10 is the line break. The caret is pushed off it, and off a separator space
 			// when spaceAllowed is false, so a single data character stays selected.
 			if (Tb.SelectedText == Convert.ToChar(10).ToString())
-				Tb.Select(bm - 1, 1);
+				Tb.Select(selectionStart - 1, 1);
 			if (!spaceAllowed && Tb.SelectedText == " ")
-				Tb.Select(bm - 1, 1);
+				Tb.Select(selectionStart - 1, 1);
 		}
 
 		private void skipSpacesFw(RichTextBox Tb, bool spaceAllowed)
 		{
-			int bm = Tb.SelectionStart;
+			int selectionStart = Tb.SelectionStart;
 			SelectOneChar(Tb);
 			if (Tb.SelectedText == Convert.ToChar(10).ToString())
-				Tb.Select(bm + 1, 1);
+				Tb.Select(selectionStart + 1, 1);
 			if (!spaceAllowed && Tb.SelectedText == " ")
-				Tb.Select(bm + 1, 1);
+				Tb.Select(selectionStart + 1, 1);
 		}
 
 		private void richTextBoxHex_KeyDown(System.Object sender, System.Windows.Forms.KeyEventArgs e)

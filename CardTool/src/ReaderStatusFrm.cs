@@ -373,7 +373,7 @@ namespace CardTool
             }
         }
 
-        private void toolStripMenuItem1_Click(object sender, EventArgs e)
+        private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
             AboutBoxFrm aboutFrm = new AboutBoxFrm();
             aboutFrm.Show();

@@ -210,12 +210,12 @@ namespace ValvoVex
             cardContext = nContext;
 
             uint dwShareMode = 1; // SCARD_SHARE_EXCLUSIVE
-            Int32 l = SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1;
-            uint dwPrefProtocol = (uint)l;
+            Int32 activeProtocol = SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1;
+            uint dwPrefProtocol = (uint)activeProtocol;
 
             // The handle is stored in the static nCard that every later command uses; the active
-            // protocol written back into l is not used.
-            uint errCode = Connect(nContext, ReaderName, dwShareMode, dwPrefProtocol, ref nCard, ref l);
+            // protocol written back into activeProtocol is not used.
+            uint errCode = Connect(nContext, ReaderName, dwShareMode, dwPrefProtocol, ref nCard, ref activeProtocol);
             if (errCode != SCARD_S_SUCCESS)
                 return SPCSC_ERR;
 
@@ -228,9 +228,9 @@ namespace ValvoVex
             uint dwShareMode = 1; // SCARD_SHARE_EXCLUSIVE
             // The card is reset while reconnecting on the existing handle nCard.
             uint swInit = SCARD_RESET_CARD;
-            Int32 l = SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1;
-            uint dwPrefProtocol = (uint)l;
-            uint errCode = Reconnect(nCard, dwShareMode, dwPrefProtocol, swInit, ref l);
+            Int32 activeProtocol = SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1;
+            uint dwPrefProtocol = (uint)activeProtocol;
+            uint errCode = Reconnect(nCard, dwShareMode, dwPrefProtocol, swInit, ref activeProtocol);
             if (errCode != SCARD_S_SUCCESS)
             {
                 return SPCSC_ERR;
@@ -441,8 +441,8 @@ namespace ValvoVex
             byte[] axByteRecv = new byte[MAX_RECV_LEN];
             uint RecvLength = (uint)axByteRecv.Length;
             // 3219456 is 0x312000, the control code passed to the reader for direct commands.
-            uint T1 = 3219456;
-            uint errCode = ControlR(nCard, T1, APDUIn, (uint)APDUIn.Length, axByteRecv, MAX_RECV_LEN, out RecvLength);
+            uint controlCode = 3219456;
+            uint errCode = ControlR(nCard, controlCode, APDUIn, (uint)APDUIn.Length, axByteRecv, MAX_RECV_LEN, out RecvLength);
             // Only the RecvLength bytes the reader returned are copied.
             int count = (int)RecvLength;
             byte[] Newarray = new byte[count];
@@ -458,7 +458,7 @@ namespace ValvoVex
             string out_error = "";
             uint ProtocolState = 0;
             uint pdwState = 0;
-            uint ATRLength = SCARD_STATE_PRESENT;
+            uint ATRLength = 32;
             uint szReaderLen = MAX_RECV_LEN;
             byte[] ATRarray = new byte[32];
             // No buffer for the reader names: the call only reports their length in szReaderLen.
@@ -478,14 +478,14 @@ namespace ValvoVex
         ////////////////////////
         public static string GetAtrStr()
         {
-            string out_error = "";
+            string atr = "";
             // Uses the ATR length and array saved by the last status check; with no check done,
             // AtrSz is 0 and the result is empty.
             for (int i = 0; i < AtrSz; i++)
             {
-                out_error += string.Format("{0:X02}", AtrArray[i]);
+                atr += string.Format("{0:X02}", AtrArray[i]);
             }
-            return out_error;
+            return atr;
         }
         /////////////////////////
         public static byte[] CurrentATR()
@@ -932,14 +932,14 @@ namespace ValvoVex
             byte[] completeFile = new byte[length];
             int RDlength = length;
             byte[] DataReceived;
-            APDUCmd APDUCmd = new APDUCmd(0x00, 0xA4, 0x08, 0x00, filePath);
-            APDURsp APDURsp = new APDURsp();
-            Transmit(APDUCmd, ref APDURsp);
+            APDUCmd APDUIn = new APDUCmd(0x00, 0xA4, 0x08, 0x00, filePath);
+            APDURsp APDUOut = new APDURsp();
+            Transmit(APDUIn, ref APDUOut);
 
             // The select is followed by a get-response whose expected length is taken from SW2 of
             // the select, which is how a 61xx status reports the number of bytes waiting.
-            APDUCmd APDUIn = new APDUCmd(0x00, 0xC0, 0x00, 0x00, APDURsp.SW2);
-            Transmit(APDUIn, ref APDURsp);
+            APDUCmd APDUIn2 = new APDUCmd(0x00, 0xC0, 0x00, 0x00, APDUOut.SW2);
+            Transmit(APDUIn2, ref APDUOut);
 
             bool b = true;
             byte bstartIndex1 = 0x00;

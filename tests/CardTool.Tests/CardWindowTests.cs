@@ -254,7 +254,7 @@ namespace CardTool.Tests
             byte[] data = Cards.Counting(112);
             var main = Windows.Start(Path.GetFileName(Cards.Put(dir, "Card About", Cards.Card(Cards.Atr(0x0B, 0x0014), "E004010012345678", 4, data))));
             var window = Windows.OpenCard<RWCardFrm>(main);
-            foreach (var item in new[] { Tuple.Create<Form, string>(main, "toolStripMenuItem4"), Tuple.Create<Form, string>(window, "aboutToolStripMenuItem") })
+            foreach (var item in new[] { Tuple.Create<Form, string>(main, "aboutToolStripMenuItem"), Tuple.Create<Form, string>(window, "aboutToolStripMenuItem") })
             {
                 Windows.Click(item.Item1, item.Item2);
                 var about = Ui.Open<AboutBoxFrm>();

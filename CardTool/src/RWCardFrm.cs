@@ -273,7 +273,7 @@ namespace CardTool
                 // two status bytes; otherwise cardContent keeps its zeros.
                 if (Response.Bytes.Length == ((nb_blocks * sz_blocks) + 2))
                 {
-                    cardContent = (byte[])Response.data.Bytes;
+                    cardContent = Response.data.Bytes;
                     cpt_read_done = nb_blocks * sz_blocks;
                 }
             }
@@ -304,7 +304,7 @@ namespace CardTool
                 {
                     for (j = 0; j < Response.data.Bytes.Length; j++)
                     {
-                        cardContent[index + j] = (byte)Response.data.Bytes[j];
+                        cardContent[index + j] = Response.data.Bytes[j];
                     }
                     // Advances by le_max, not by the length actually returned.
                     index += le_max;
@@ -323,7 +323,7 @@ namespace CardTool
                 {
                     for (j = 0; j < Response.data.Bytes.Length; j++)
                     {
-                        cardContent[index + j] = (byte)Response.data.Bytes[j];
+                        cardContent[index + j] = Response.data.Bytes[j];
                     }
                     cpt_read_done = index + j - 1;
                 }
@@ -374,7 +374,7 @@ namespace CardTool
                 if (sector > 31)
                 {
                     block_numb = (byte)(0x80 + 16 * (sector - 32));
-                    block_read = (byte)0xF0;
+                    block_read = 0xF0;
                 }
                 CAPDU ReadCommand = new CAPDU(0xFF, 0xF3, 0x00, block_numb, block_read);
                 Response = ConnectAndTransmit(ReadCommand);
@@ -383,7 +383,7 @@ namespace CardTool
                 {
                     for (j = 0; j < Response.data.Bytes.Length; j++)
                     {
-                        cardContent[index + j] = (byte)Response.data.Bytes[j];
+                        cardContent[index + j] = Response.data.Bytes[j];
                     }
                     index = index + Response.data.Bytes.Length;
                     // on saute les blocs 3, 7, 11 et 15 qui ne doivent pas être lu
@@ -436,7 +436,7 @@ namespace CardTool
             {
                 for (j = 16; j < 20; j++)
                 {
-                    if (keys[byteToString((byte)j)] != "")
+                    if (keys[byteToString(j)] != "")
                     {
                         SCARD.DefaultCardChannel.Connect();
                         Response = SCARD.DefaultCardChannel.Transmit(new CAPDU(0xFF, 0xF3, 0x00, j, keys[byteToString(j)]));
@@ -470,7 +470,7 @@ namespace CardTool
             // 240 px high.
             int newAsciiWidth = ciAsciiWidth * sz_blocks;
             if (newAsciiWidth < minAscii) newAsciiWidth = minAscii;
-            int newHeight = (int)((float)ciLineHeight * (float)nb_blocks);
+            int newHeight = (int)(ciLineHeight * nb_blocks);
             if (newHeight < minHeight) newHeight = minHeight;
 
             CardDataTable = new DataTable();
@@ -1180,7 +1180,7 @@ namespace CardTool
 
             for (int j = 0; j < sz_blocks; j++)
             {
-                byte value = (byte)Convert.ToChar(LineContent[j]);
+                byte value = (byte)LineContent[j];
                 byte old = words[j] != "" ? Convert.ToByte(int.Parse(words[j], System.Globalization.NumberStyles.HexNumber)) : value;
                 if (byteToAscii(old) == LineContent[j].ToString())
                     value = old;

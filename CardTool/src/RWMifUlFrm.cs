@@ -710,7 +710,7 @@ namespace CardTool
 				// tokens. The cast keeps only the low eight bits of each character. A character
 				// that still shows the byte of the hex line, such as the dot of a non-printable
 				// byte, keeps that byte.
-				byte value = (byte)Convert.ToChar(contenuASCII[i]);
+				byte value = (byte)contenuASCII[i];
 				byte old = TabOfHexaString[i] != "" ? Convert.ToByte(Int32.Parse(TabOfHexaString[i], System.Globalization.NumberStyles.HexNumber)) : value;
 				if (byteToAscii(old) == contenuASCII[i].ToString())
 					value = old;
@@ -933,7 +933,7 @@ namespace CardTool
 			for (int i = 0; i < StrIn.Length; i++)
 			{
 				// The cast keeps only the low eight bits of each character.
-				byteArray[i] = (byte)Convert.ToChar(StrIn[i]);
+				byteArray[i] = (byte)StrIn[i];
 			}
 			return byteArray;
 		}

@@ -416,8 +416,8 @@ namespace ValvoVex
             
             
             // Both protocol-control pointers are null here.
-            uint errCode = TransmitCard(nCard, (IntPtr)Prec,
-                APDUIn.APDUArray, (uint)APDUIn.APDUArray.Length, (IntPtr)Prec, axByteRecv, ref RecvLength);
+            uint errCode = TransmitCard(nCard, Prec,
+                APDUIn.APDUArray, (uint)APDUIn.APDUArray.Length, Prec, axByteRecv, ref RecvLength);
 
             // RecvLength is updated by the call to the number of bytes received; the response is
             // built even when the call fails.
@@ -977,8 +977,8 @@ namespace ValvoVex
 
                     j += 0x8E;
 
-                    bstartIndex1 = (byte)tab[1];
-                    bstartIndex2 = (byte)tab[0];
+                    bstartIndex1 = tab[1];
+                    bstartIndex2 = tab[0];
                 }
             } while (b == true);
 
@@ -1052,8 +1052,8 @@ namespace ValvoVex
 
                     j += 0x8E;
 
-                    bstartIndex1 = (byte)tab[1];
-                    bstartIndex2 = (byte)tab[0];
+                    bstartIndex1 = tab[1];
+                    bstartIndex2 = tab[0];
                 }
             } while (b == true);
 

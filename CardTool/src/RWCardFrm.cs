@@ -248,8 +248,7 @@ namespace CardTool
         public string IniReadValue(string Section, string Key)
         {
             StringBuilder temp = new StringBuilder(500);
-            string exeDir = Application.StartupPath;
-            int i = GetPrivateProfileString(Section, Key, "", temp, 500, exeDir + "/type_card.ini");
+            GetPrivateProfileString(Section, Key, "", temp, 500, Application.StartupPath + "/type_card.ini");
             return temp.ToString();
         }
 

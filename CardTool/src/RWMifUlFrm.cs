@@ -1044,11 +1044,7 @@ namespace CardTool
 		/// </summary>
 		public void ThStatusProc()
 		{
-			string str;
-
-			str = SpringCardPCSC.SCARD.DefaultReader.StatusAsString;
-
-			StatusStr = str;
+			StatusStr = SpringCardPCSC.SCARD.DefaultReader.StatusAsString;
 
 			// Only the text before the first comma is kept, and onStatusDone checks that part for
 			// "EMPTY".

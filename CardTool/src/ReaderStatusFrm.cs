@@ -85,9 +85,7 @@ namespace CardTool
                 return;
             }
 
-            string status = SCARD.DefaultReader.StatusAsString;
-
-            StatusStr = status;
+            StatusStr = SCARD.DefaultReader.StatusAsString;
 
             /* Remove characters from status */
             if (StatusStr.Contains(","))
@@ -270,27 +268,24 @@ namespace CardTool
         public string IniReadValue(string Section, string Key)
         {
             StringBuilder sb = new StringBuilder(500);
-            string env = Application.StartupPath;
             // The full path from StartupPath is required, since a bare file name is looked up in
             // the Windows directory. A missing key returns "".
-            GetPrivateProfileString(Section, Key, "", sb, 500, env + "/pix_values.ini");
+            GetPrivateProfileString(Section, Key, "", sb, 500, Application.StartupPath + "/pix_values.ini");
             return sb.ToString();
         }
 
         public string IniSubTypeValue(string Section, string Key)
         {
             StringBuilder sb = new StringBuilder(500);
-            string env = Application.StartupPath;
-            GetPrivateProfileString(Section, Key, "", sb, 500, env + "/sub_types.ini");
+            GetPrivateProfileString(Section, Key, "", sb, 500, Application.StartupPath + "/sub_types.ini");
             return sb.ToString();
         }
 
         public string CardSubType()
         {
             byte[] buffer = new byte[max_sections];
-            string env = Application.StartupPath;
             // The ANSI bytes are decoded with Encoding.Default, which matches the ANSI import.
-            int bufLen = GetPrivateProfileSectionNames(buffer, max_sections, env + "/sub_types.ini");
+            int bufLen = GetPrivateProfileSectionNames(buffer, max_sections, Application.StartupPath + "/sub_types.ini");
             string secStr = "";
 
             // The API fills the buffer with names ended by NUL, plus a final NUL. Trimming and
@@ -309,8 +304,7 @@ namespace CardTool
         public string GetTypes()
         {
             byte[] buffer = new byte[max_sections];
-            string env = Application.StartupPath;
-            int bufLen = GetPrivateProfileSectionNames(buffer, max_sections, env + "/type_card.ini");
+            int bufLen = GetPrivateProfileSectionNames(buffer, max_sections, Application.StartupPath + "/type_card.ini");
             string secStr = "";
 
             type_sections = System.Text.Encoding.Default.GetString(buffer, 0, bufLen).TrimEnd(new char[1]).Split(new char[1]);

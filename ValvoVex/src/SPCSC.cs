@@ -269,30 +269,20 @@ namespace ValvoVex
         //////////////////////////////////
         public static string StateToStr(uint State)
         {
-            uint x1 = State & SCARD_STATE_EMPTY;
             uint xNotUsed = SCARD_STATE_UNAWARE;
-            uint x2 = State & SCARD_STATE_IGNORE;
-            uint x3 = State & SCARD_STATE_CHANGED;
-            uint x4 = State & SCARD_STATE_UNKNOWN;
-            uint x5 = State & SCARD_STATE_UNAVAILABLE;
-            uint x6 = State & SCARD_STATE_PRESENT;
-            uint x7 = State & SCARD_STATE_ATRMATCH;
-            uint x8 = State & SCARD_STATE_EXCLUSIVE;
-            uint x9 = State & SCARD_STATE_INUSE;
-            uint x10 = State & SCARD_STATE_MUTE;
 
             // Flags are checked in a fixed order and only the first that matches is reported, so a
             // state with several bits set maps to one message.
-            if (x10 != 0) return "SCARD_STATE_MUTE: Mute card in the reader. Try again";
-            if (x9 != 0) return "SCARD_STATE_INUSE: There is a card in a reader, avalaible for use";
-            if (x8 != 0) return "SCARD_STATE_EXCLUSIVE: The card inserted is already in use in Exclusive mode";
-            if (x7 != 0) return "SCARD_STATE_ATRMATCH: inserted card's ATR matches";
-            if (x6 != 0) return "SCARD_STATE_PRESENT: Card present. Connect or Reconnect before use ";
-            if (x1 != 0) return "SCARD_STATE_EMPTY: No Card found";
-            if (x5 != 0) return "SCARD_STATE_UNAVAILABLE: Status unavailable";
-            if (x4 != 0) return "SCARD_STATE_UNKNOWN: Reader unknown";
-            if (x3 != 0) return "SCARD_STATE_CHANGED: State has changed";
-            if (x2 != 0) return "SCARD_STATE_IGNORE: Reader ignored";
+            if ((State & SCARD_STATE_MUTE) != 0) return "SCARD_STATE_MUTE: Mute card in the reader. Try again";
+            if ((State & SCARD_STATE_INUSE) != 0) return "SCARD_STATE_INUSE: There is a card in a reader, avalaible for use";
+            if ((State & SCARD_STATE_EXCLUSIVE) != 0) return "SCARD_STATE_EXCLUSIVE: The card inserted is already in use in Exclusive mode";
+            if ((State & SCARD_STATE_ATRMATCH) != 0) return "SCARD_STATE_ATRMATCH: inserted card's ATR matches";
+            if ((State & SCARD_STATE_PRESENT) != 0) return "SCARD_STATE_PRESENT: Card present. Connect or Reconnect before use ";
+            if ((State & SCARD_STATE_EMPTY) != 0) return "SCARD_STATE_EMPTY: No Card found";
+            if ((State & SCARD_STATE_UNAVAILABLE) != 0) return "SCARD_STATE_UNAVAILABLE: Status unavailable";
+            if ((State & SCARD_STATE_UNKNOWN) != 0) return "SCARD_STATE_UNKNOWN: Reader unknown";
+            if ((State & SCARD_STATE_CHANGED) != 0) return "SCARD_STATE_CHANGED: State has changed";
+            if ((State & SCARD_STATE_IGNORE) != 0) return "SCARD_STATE_IGNORE: Reader ignored";
             // SCARD_STATE_UNAWARE is 0, so this test never matches.
             if (xNotUsed != 0) return "SCARD_STATE_UNAWARE: Status wanted";
             return "Unknown state code ";

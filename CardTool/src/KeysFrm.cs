@@ -360,8 +360,8 @@ namespace CardTool {
         }
 
         /// <summary>
-        /// Accepts X, Space, Backspace, A to F, top-row digits (KeyValue 48 to 57) and numpad
-        /// digits (KeyCode 96 to 105). Every other key returns false.
+        /// Accepts X, Space, Backspace, A to F, top-row digits (KeyValue D0 to D9) and numpad
+        /// digits (KeyCode NumPad0 to NumPad9). Every other key returns false.
         /// </summary>
         private bool CheckKeyPressed(KeyEventArgs e) {
             if (e.KeyCode != Keys.X && 
@@ -373,8 +373,8 @@ namespace CardTool {
                 e.KeyCode != Keys.D &&
                 e.KeyCode != Keys.E &&
                 e.KeyCode != Keys.F) {
-                    if (e.KeyValue < 48 || e.KeyValue > 57) {
-                        if ((int)e.KeyCode < 96 || (int)e.KeyCode > 105) {
+                    if (e.KeyValue < (int)Keys.D0 || e.KeyValue > (int)Keys.D9) {
+                        if (e.KeyCode < Keys.NumPad0 || e.KeyCode > Keys.NumPad9) {
                             return false;
                         }
                     }

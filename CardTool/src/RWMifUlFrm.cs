@@ -391,8 +391,8 @@ namespace CardTool
 
 			// Each READ BINARY command (class 0xFF, INS 0xB0) asks for 16 bytes starting at the
 			// given page. Stepping by four pages covers pages 0 to 43 in 11 commands, 176 bytes in
-			// all. The 44 and 16 here must stay in step with nb_blocks and sz_blocks.
-			for (page = 0; page < 44; page += 4)
+			// all. The 16 here must stay in step with sz_blocks.
+			for (page = 0; page < nb_blocks; page += 4)
 			{
 				SpringCardPCSC.RAPDU rapdu = SpringCardPCSC.SCARD.DefaultCardChannel.Transmit(new SpringCardPCSC.CAPDU(0xFF, 0xB0, 0x00, page, 16));
 

@@ -489,10 +489,10 @@ namespace ValvoVex
             // does not have to be present.
             uint dwShareMode = SCARD_SHARE_DIRECT;
             Int32 activeProtocol = SCARD_PROTOCOL_T0 | SCARD_PROTOCOL_T1;
-            uint dwPrefProtoco = 0;
+            uint dwPrefProtocol = 0;
             nCard = 0;
 
-            uint errCode = Connect(nContext, ReaderName, dwShareMode, dwPrefProtoco, ref nCard, ref activeProtocol);
+            uint errCode = Connect(nContext, ReaderName, dwShareMode, dwPrefProtocol, ref nCard, ref activeProtocol);
             if (errCode != SCARD_S_SUCCESS)
                 return errCode;
 
